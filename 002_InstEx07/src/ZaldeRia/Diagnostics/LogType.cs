@@ -1,7 +1,7 @@
 namespace ZaldeRia.Diagnostics
 {
   /// <summary>
-  /// Lower values are more severe.
+  /// Lower values are more severe. The callers use several names for the same four levels.
   /// </summary>
   public enum LogType
   {
@@ -9,5 +9,18 @@ namespace ZaldeRia.Diagnostics
     WDEV_ERR = 2,
     WDEV_WRN = 3,
     WDEV_INF = 4,
+
+    EVVINOR_CRI = WDEV_CRI,
+    EVVINOR_ERR = WDEV_ERR,
+    EVVINOR_WRN = WDEV_WRN,
+    EVVINOR_INF = WDEV_INF,
+
+    ERROR = WDEV_ERR,
+    Error = WDEV_ERR,
+    DT_ERROR = WDEV_ERR,
+    DT_WARN = WDEV_WRN,
+    DEBUGDATA = WDEV_INF,
+    Transcript = WDEV_INF,
+    DT_DEBUG = WDEV_INF,
   }
 }
