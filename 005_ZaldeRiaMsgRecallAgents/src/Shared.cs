@@ -1059,7 +1059,7 @@ namespace ZaldeRia.MsgRecall.Agents
 				rec.set_PropDat(rcallwdbnet.WDBIDMY.JOB_RECALL_LOGLINE, sLogLine);
 				rec.set_PropDat(rcallwdbnet.WDBIDMY.JOB_RECALL_LOGPATH, m_Cfg.LogPath);
 
-                jdb.Initialize(sTemp, (rcallwdbnet.WDBInitFlags.WRITABLE +  rcallwdbnet.WDBInitFlags.CREATE + rcallwdbnet.WDBInitFlags.BINARY));
+                jdb.Initialize(sTemp, (rcallwdbnet.WDBInitFlags.WRITABLE | rcallwdbnet.WDBInitFlags.CREATE | rcallwdbnet.WDBInitFlags.BINARY));
                 jdb.Append(rec);
                 jdb.Close();
 

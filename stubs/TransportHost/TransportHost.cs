@@ -1,0 +1,106 @@
+// Stand-in for the Exchange transport service, the host's part only. It loads the enabled agents
+// that the Exchange shell stand-in recorded in $EXSHELL_STATE/agents.txt (InstEx07 -install),
+// creates each through its factory, turns every .eml file of the pickup folder into a MailItem and
+// raises OnSubmittedMessage. A deferred message is raised again after its delay, a deleted one is
+// dropped, any other is written into the Delivered folder. One line per outcome; it ends when
+// nothing is pending.
+namespace TransportHost
+{
+    using System;
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Reflection;
+    using System.Threading;
+    using Microsoft.Exchange.Data.Transport;
+    using Microsoft.Exchange.Data.Transport.Routing;
+    using Microsoft.Exchange.Data.Transport.Smtp;
+
+    static class Program
+    {
+        private class Pending
+        {
+            public string sName;
+            public MailItem mail;
+            public DateTime tmDue;
+        }
+
+        static int Main(string[] args)
+        {
+            string sState = Environment.GetEnvironmentVariable("EXSHELL_STATE");
+            if (string.IsNullOrEmpty(sState))
+                sState = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "exshell");
+
+            List<RoutingAgent> agents = new List<RoutingAgent>();
+            string sAgents = Path.Combine(sState, "agents.txt");
+            List<string[]> lines = new List<string[]>();
+            if (File.Exists(sAgents))
+                foreach (string sLine in File.ReadAllLines(sAgents))
+                    if (sLine.Length > 0)
+                        lines.Add(sLine.Split('\t'));
+            lines.Sort((a, b) => int.Parse(a[2]).CompareTo(int.Parse(b[2])));
+            foreach (string[] a in lines)
+            {
+                if (!bool.Parse(a[1]))
+                    continue;
+                Assembly asm = Assembly.LoadFrom(a[4].Replace('\\', '/'));
+                RoutingAgentFactory factory = (RoutingAgentFactory)Activator.CreateInstance(asm.GetType(a[3], true));
+                agents.Add(factory.CreateAgent(new SmtpServer()));
+                Console.WriteLine("Agent loaded: " + a[0]);
+            }
+
+            string sPickup = Path.Combine(sState, "Pickup");
+            string sDelivered = Path.Combine(sState, "Delivered");
+            Directory.CreateDirectory(sPickup);
+            Directory.CreateDirectory(sDelivered);
+
+            List<FileInfo> files = new List<FileInfo>(new DirectoryInfo(sPickup).GetFiles("*.eml"));
+            files.Sort((a, b) => a.LastWriteTimeUtc != b.LastWriteTimeUtc ? a.LastWriteTimeUtc.CompareTo(b.LastWriteTimeUtc) : string.CompareOrdinal(a.Name, b.Name));
+            List<Pending> queue = new List<Pending>();
+            foreach (FileInfo fi in files)
+            {
+                queue.Add(new Pending { sName = fi.Name, mail = PickupFile.Parse(File.ReadAllText(fi.FullName)), tmDue = DateTime.UtcNow });
+                fi.Delete();
+            }
+
+            while (queue.Count > 0)
+            {
+                Pending p = queue[0];
+                foreach (Pending q in queue)
+                    if (q.tmDue < p.tmDue)
+                        p = q;
+                queue.Remove(p);
+                if (p.tmDue > DateTime.UtcNow)
+                    Thread.Sleep(p.tmDue - DateTime.UtcNow);
+
+                string sRes = "delivered";
+                foreach (RoutingAgent agent in agents)
+                {
+                    SubmittedMessageEventSource source = new SubmittedMessageEventSource();
+                    agent.RaiseSubmittedMessage(source, new QueuedMessageEventArgs(p.mail));
+                    if (source.Deleted)
+                    {
+                        sRes = "deleted";
+                        break;
+                    }
+                    if (source.DeferTime.HasValue)
+                    {
+                        sRes = "deferred " + source.DeferTime.Value.TotalSeconds + " s";
+                        p.tmDue = DateTime.UtcNow + source.DeferTime.Value;
+                        queue.Add(p);
+                        break;
+                    }
+                }
+
+                if (sRes == "delivered")
+                {
+                    using (Stream s = p.mail.GetMimeReadStream())
+                    using (FileStream fs = File.Create(Path.Combine(sDelivered, p.sName)))
+                        s.CopyTo(fs);
+                }
+                Console.WriteLine(DateTime.Now.ToString("HH:mm:ss") + " " + p.sName + ": " + sRes);
+            }
+
+            return 0;
+        }
+    }
+}
