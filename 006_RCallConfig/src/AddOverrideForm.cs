@@ -309,7 +309,7 @@ namespace RCallConfig
             toolBtnRemove.Enabled = listUsers.SelectedItems.Count > 0;
         }
         #region validators
-        private bool ValidateEmail(ref string sAddr, bool bFailEmpty)
+        internal static bool ValidateEmail(ref string sAddr, bool bFailEmpty)
         {
             String sVal = sAddr;
             sVal = sVal.Trim();
@@ -370,7 +370,7 @@ namespace RCallConfig
             sAddr = sVal;
             return true;
         }
-		private bool ValidateAdd(ref string sAddr)
+		internal static bool ValidateAdd(ref string sAddr)
 		{
 			// Passes false, so empty entries from the add dialog are accepted as empty strings.
 			return ValidateEmail(ref sAddr, false);

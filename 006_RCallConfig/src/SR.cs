@@ -60,6 +60,7 @@ namespace RCallConfig
         public const string APP_CAPTION = "ZaldeRia Message Recall";
         public const string CONFIRM_SAVE_CHANGES = "The configuration changed. Would you like to save changes now?";
         public const string FOLDERPICK_ARCHIVE = "Select Archive Directory...";
+        public const string ATTENDANT_NOT_STARTED = "The ZaldeRia Message Recall Attendant service is not running. Recalled e-mails are not archived, logged or reported until it is started.";
         /// <summary>
         /// This has the same wording as CONFIRM_ADDR_DELETE but is a separate constant, so either
         /// prompt can be reworded alone.

@@ -14,8 +14,10 @@ namespace ZaldeRia.Tests
 
     /// <summary>
     /// The recall agent as the transport host drives it: factory, agent, MailItems from .eml text.
-    /// Its store, database and job folders are beside RCallAgent.dll in the test folder.
+    /// Its store, database and job folders are beside RCallAgent.dll in the test folder; the
+    /// configuration program's tests share that store, hence one collection.
     /// </summary>
+    [Collection("store")]
     public class AgentTests
     {
         private static readonly string s_sDir = Path.GetDirectoryName(typeof(MsgRAgent).Assembly.Location) + "/";
