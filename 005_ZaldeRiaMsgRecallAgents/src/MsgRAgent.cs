@@ -34,10 +34,17 @@ namespace ZaldeRia.MsgRecall.Agents
                 AH.DumpMailInfo(mail);
                 AH.DumpMessage(mail.Message);
 
-                if (DateTime.UtcNow > AH.m_tmPurge)
+                if (DateTime.UtcNow > AH.m_tmPurge && AH.m_TicketAccess.EnterExclusive())
                 {
-                    AH.m_tmPurge = DateTime.UtcNow.AddMinutes(AH.MRECALL_PURGE_CYCLE);
-                    EmlDb.Purge(DateTime.UtcNow.AddMinutes(-AH.MRECALL_DELAY));
+                    try
+                    {
+                        AH.m_tmPurge = DateTime.UtcNow.AddMinutes(AH.MRECALL_PURGE_CYCLE);
+                        EmlDb.Purge(DateTime.UtcNow.AddMinutes(-AH.MRECALL_DELAY));
+                    }
+                    finally
+                    {
+                        AH.m_TicketAccess.ExitExclusive();
+                    }
                 }
 
                 string sClass = mail.Message.MapiMessageClass;
@@ -107,11 +114,12 @@ namespace ZaldeRia.MsgRecall.Agents
             EnterTicket(sSig, false);
             try
             {
-                // A message with the same signature that is still held keeps the row; an older
-                // row makes room for this one.
+                // A message with the same signature that is still held, or recalled and not yet
+                // back, keeps the row; an older row makes room for this one.
                 if (EmlDb.GetRegular(sSig, out row) && row != null)
                 {
-                    if ((int)row["EmlStatus"] == (int)EmlStatus.DIFFERED)
+                    if ((int)row["EmlStatus"] == (int)EmlStatus.DIFFERED ||
+                        ((int)row["EmlStatus"] == (int)EmlStatus.RECALLED && (DateTime)row["DeliveryTime"] > DateTime.UtcNow))
                         return;
                     EmlDb.DeleteRegular(sSig);
                 }
@@ -159,6 +167,8 @@ namespace ZaldeRia.MsgRecall.Agents
                                 AH.CreateJob(WDBJobTypes.JOB_RECALL,
                                              (bool)rcall["RecallNotify"] ? WDBRNotifTypes.NOTIF_SUCCESS : WDBRNotifTypes.NOTIF_NONE,
                                              (string)rcall["EmlPath"], sArch, sLine);
+                                // One job a recall: the row goes, the request file stays for the job.
+                                EmlDb.DeleteRecall((string)rcall["MapiId"], false);
                             }
                         }
                     }

@@ -2,8 +2,8 @@
 // that the Exchange shell stand-in recorded in $EXSHELL_STATE/agents.txt (InstEx07 -install),
 // creates each through its factory, turns every .eml file of the pickup folder into a MailItem and
 // raises OnSubmittedMessage. A deferred message is raised again after its delay, a deleted one is
-// dropped, any other is written into the Delivered folder. One line per outcome; it ends when
-// nothing is pending.
+// dropped, any other is written into the Delivered folder. While anything is pending it keeps
+// taking new files from the pickup folder. One line per outcome; it ends when nothing is pending.
 namespace TransportHost
 {
     using System;
@@ -53,14 +53,8 @@ namespace TransportHost
             Directory.CreateDirectory(sPickup);
             Directory.CreateDirectory(sDelivered);
 
-            List<FileInfo> files = new List<FileInfo>(new DirectoryInfo(sPickup).GetFiles("*.eml"));
-            files.Sort((a, b) => a.LastWriteTimeUtc != b.LastWriteTimeUtc ? a.LastWriteTimeUtc.CompareTo(b.LastWriteTimeUtc) : string.CompareOrdinal(a.Name, b.Name));
             List<Pending> queue = new List<Pending>();
-            foreach (FileInfo fi in files)
-            {
-                queue.Add(new Pending { sName = fi.Name, mail = PickupFile.Parse(File.ReadAllText(fi.FullName)), tmDue = DateTime.UtcNow });
-                fi.Delete();
-            }
+            TakePickup(sPickup, queue);
 
             while (queue.Count > 0)
             {
@@ -68,9 +62,14 @@ namespace TransportHost
                 foreach (Pending q in queue)
                     if (q.tmDue < p.tmDue)
                         p = q;
-                queue.Remove(p);
                 if (p.tmDue > DateTime.UtcNow)
-                    Thread.Sleep(p.tmDue - DateTime.UtcNow);
+                {
+                    // While a message waits, new files in the pickup folder are taken too.
+                    Thread.Sleep(200);
+                    TakePickup(sPickup, queue);
+                    continue;
+                }
+                queue.Remove(p);
 
                 string sRes = "delivered";
                 foreach (RoutingAgent agent in agents)
@@ -101,6 +100,17 @@ namespace TransportHost
             }
 
             return 0;
+        }
+
+        private static void TakePickup(string sPickup, List<Pending> queue)
+        {
+            List<FileInfo> files = new List<FileInfo>(new DirectoryInfo(sPickup).GetFiles("*.eml"));
+            files.Sort((a, b) => a.LastWriteTimeUtc != b.LastWriteTimeUtc ? a.LastWriteTimeUtc.CompareTo(b.LastWriteTimeUtc) : string.CompareOrdinal(a.Name, b.Name));
+            foreach (FileInfo fi in files)
+            {
+                queue.Add(new Pending { sName = fi.Name, mail = PickupFile.Parse(File.ReadAllText(fi.FullName)), tmDue = DateTime.UtcNow });
+                fi.Delete();
+            }
         }
     }
 }

@@ -186,13 +186,45 @@ namespace ZaldeRia.Tests
         }
 
         [Fact]
-        public void PurgeRemovesOldRows()
+        public void EachRecallGivesOneJob()
+        {
+            WriteConfig(rec => rec.set_PropDat(RCallIDs.Delete_Time, 1));
+            string[] jobs = Directory.GetFiles(s_sDir + "jobs");
+
+            for (int i = 0; i < 2; i++)
+            {
+                MailItem mail = Eml("ann@corp.example", "Board minutes");
+                Assert.NotNull(Submit(mail).DeferTime);
+                Assert.True(Submit(Recall("ann@corp.example", "Board minutes")).Deleted);
+                System.Threading.Thread.Sleep(1100);
+                Assert.True(Submit(mail).Deleted);
+            }
+            Assert.Equal(jobs.Length + 2, Directory.GetFiles(s_sDir + "jobs").Length);
+        }
+
+        [Fact]
+        public void ResendWhileRecalledLeavesOriginalDeleted()
+        {
+            WriteConfig(rec => { });
+            MailItem mail = Eml("ann@corp.example", "WRONG figures");
+
+            Assert.NotNull(Submit(mail).DeferTime);
+            Assert.True(Submit(Recall("ann@corp.example", "WRONG figures")).Deleted);
+            Submit(Eml("ann@corp.example", "WRONG figures"));
+            Assert.True(Submit(mail).Deleted);
+        }
+
+        [Fact]
+        public void AgentPurgesOldRows()
         {
             DataRow row;
             Assert.True(EmlDb.AddRegular("old", "1", "", DateTime.UtcNow.AddHours(-2), DateTime.UtcNow, "", 1));
             Assert.True(EmlDb.AddRegular("new", "2", "", DateTime.UtcNow, DateTime.UtcNow, "", 1));
 
-            EmlDb.Purge(DateTime.UtcNow.AddHours(-1));
+            AH.m_tmPurge = DateTime.UtcNow.AddMinutes(-1);
+            WriteConfig(rec => { });
+            Submit(Eml("ann@corp.example", "Purge 1"));
+            Assert.True(AH.m_tmPurge > DateTime.UtcNow);
             Assert.True(EmlDb.GetRegular("old", out row));
             Assert.Null(row);
             Assert.True(EmlDb.GetRegular("new", out row));
