@@ -2,14 +2,16 @@
 // that the Exchange shell stand-in recorded in $EXSHELL_STATE/agents.txt (InstEx07 -install),
 // creates each through its factory, turns every .eml file of the pickup folder into a MailItem and
 // raises OnSubmittedMessage. A deferred message is raised again after its delay, a deleted one is
-// dropped, any other is written into the Delivered folder. While anything is pending it keeps
-// taking new files from the pickup folder. One line per outcome; it ends when nothing is pending.
+// dropped, any other is written into the Delivered folder without its Bcc header. While anything
+// is pending it keeps taking new files from the pickup folder. One line per outcome; it ends when
+// nothing is pending.
 namespace TransportHost
 {
     using System;
     using System.Collections.Generic;
     using System.IO;
     using System.Reflection;
+    using System.Text.RegularExpressions;
     using System.Threading;
     using Microsoft.Exchange.Data.Transport;
     using Microsoft.Exchange.Data.Transport.Routing;
@@ -92,9 +94,13 @@ namespace TransportHost
 
                 if (sRes == "delivered")
                 {
-                    using (Stream s = p.mail.GetMimeReadStream())
-                    using (FileStream fs = File.Create(Path.Combine(sDelivered, p.sName)))
-                        s.CopyTo(fs);
+                    // As a transport does, the delivered copy leaves out the Bcc header.
+                    string sMime;
+                    using (StreamReader sr = new StreamReader(p.mail.GetMimeReadStream()))
+                        sMime = sr.ReadToEnd();
+                    int iBody = sMime.IndexOf("\r\n\r\n") + 2;
+                    File.WriteAllText(Path.Combine(sDelivered, p.sName),
+                        Regex.Replace(sMime.Substring(0, iBody), "^Bcc:.*\r\n", "", RegexOptions.Multiline | RegexOptions.IgnoreCase) + sMime.Substring(iBody));
                 }
                 Console.WriteLine(DateTime.Now.ToString("HH:mm:ss") + " " + p.sName + ": " + sRes);
             }

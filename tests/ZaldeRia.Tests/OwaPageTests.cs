@@ -73,6 +73,18 @@ namespace ZaldeRia.Tests
             return form;
         }
 
+        /// <summary>
+        /// The "N - M" range of the list after a paging button, as the client script posts it.
+        /// </summary>
+        private static string Shift(ref string sPage, int iShift)
+        {
+            NameValueCollection form = Fields(sPage);
+            form["itemShift"] = iShift.ToString();
+            sPage = Send(form);
+            return Regex.Match(sPage, "value=\"(\\d+)\"[^>]*name=\"itemOffset\"").Groups[1].Value + " - " +
+                   Regex.Match(sPage, "<span id=\"lblItemTot\">(\\d+)</span>").Groups[1].Value;
+        }
+
         [Fact]
         public void OpenShowsSentItemsAndRecallSendsRequest()
         {
@@ -80,12 +92,16 @@ namespace ZaldeRia.Tests
             Assert.Contains("<span id=\"lblUserName\">Ann Owner mailbox - </span>", sPage);
             Assert.Contains("<span id=\"lblFldTot\">55</span>", sPage);
             Assert.Equal(50, Regex.Matches(sPage, "ondblclick=\"DoOpenMsg\\(").Count);
+            Assert.Equal("51 - 55", Shift(ref sPage, 1));
+            Assert.Equal("6 - 55", Shift(ref sPage, 2));
 
             // Double-click on a message, as the client script posts it.
             NameValueCollection form = Fields(sPage);
             form["currentMsgId"] = "S55";
             sPage = Send(form);
             Assert.Contains("value=\"Weekly report 55\"", sPage);
+            // While the dialog is open, the paging buttons are disabled and do not post.
+            Assert.Matches("<input type=\"image\" name=\"btnItemNext\" disabled=\"disabled\"", sPage);
 
             form = Fields(sPage);
             form["chkRecallNotif"] = "on";

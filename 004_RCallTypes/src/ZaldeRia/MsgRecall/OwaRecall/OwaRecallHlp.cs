@@ -47,10 +47,19 @@ namespace ZaldeRia.MsgRecall.OwaRecall
         }
 
         /// <summary>
-        /// The message of a one-request answer, or null when EWS reported an error.
+        /// The message of a one-request answer, or null when the call threw or EWS reported an error.
         /// </summary>
-        private static T Answer<T>(BaseResponseMessageType res) where T : ResponseMessageType
+        private static T Answer<T>(Func<BaseResponseMessageType> call) where T : ResponseMessageType
         {
+            BaseResponseMessageType res;
+            try
+            {
+                res = call();
+            }
+            catch (Exception)
+            {
+                return null;
+            }
             if (res == null || res.ResponseMessages == null || res.ResponseMessages.Items == null || res.ResponseMessages.Items.Length == 0)
                 return null;
             ResponseMessageType msg = res.ResponseMessages.Items[0];
@@ -143,7 +152,7 @@ namespace ZaldeRia.MsgRecall.OwaRecall
             req.FolderShape.AdditionalProperties = props.ToArray();
             req.FolderIds = new BaseFolderIdType[] { fldId };
 
-            FolderInfoResponseMessageType res = Answer<FolderInfoResponseMessageType>(m_esb.GetFolder(req));
+            FolderInfoResponseMessageType res = Answer<FolderInfoResponseMessageType>(() => m_esb.GetFolder(req));
             return (res == null || res.Folders == null || res.Folders.Length == 0) ? null : res.Folders[0];
         }
 
@@ -153,7 +162,7 @@ namespace ZaldeRia.MsgRecall.OwaRecall
             req.UnresolvedEntry = sName;
             req.ReturnFullContactData = bFullContact;
 
-            ResolveNamesResponseMessageType res = Answer<ResolveNamesResponseMessageType>(m_esb.ResolveNames(req));
+            ResolveNamesResponseMessageType res = Answer<ResolveNamesResponseMessageType>(() => m_esb.ResolveNames(req));
             return (res == null || res.ResolutionSet == null || res.ResolutionSet.Resolution == null || res.ResolutionSet.Resolution.Length == 0) ? null : res.ResolutionSet.Resolution[0];
         }
 
@@ -165,7 +174,7 @@ namespace ZaldeRia.MsgRecall.OwaRecall
             req.FolderShape.BaseShape = DefaultShapeNamesType.Default;
             req.ParentFolderIds = new BaseFolderIdType[] { fldId };
 
-            FindFolderResponseMessageType res = Answer<FindFolderResponseMessageType>(m_esb.FindFolder(req));
+            FindFolderResponseMessageType res = Answer<FindFolderResponseMessageType>(() => m_esb.FindFolder(req));
             return (res == null || res.RootFolder == null) ? null : res.RootFolder.Folders;
         }
 
@@ -185,7 +194,7 @@ namespace ZaldeRia.MsgRecall.OwaRecall
             req.Item.BasePoint = IndexBasePointType.Beginning;
             req.ParentFolderIds = new BaseFolderIdType[] { fldId };
 
-            FindItemResponseMessageType res = Answer<FindItemResponseMessageType>(m_esb.FindItem(req));
+            FindItemResponseMessageType res = Answer<FindItemResponseMessageType>(() => m_esb.FindItem(req));
             if (res == null || res.RootFolder == null || !(res.RootFolder.Item is ArrayOfRealItemsType))
                 return null;
             return ((ArrayOfRealItemsType)res.RootFolder.Item).Items;
@@ -205,7 +214,7 @@ namespace ZaldeRia.MsgRecall.OwaRecall
             id.Id = sId;
             req.ItemIds = new ItemIdType[] { id };
 
-            ItemInfoResponseMessageType res = Answer<ItemInfoResponseMessageType>(m_esb.GetItem(req));
+            ItemInfoResponseMessageType res = Answer<ItemInfoResponseMessageType>(() => m_esb.GetItem(req));
             return (res == null || res.Items == null || res.Items.Items == null || res.Items.Items.Length == 0) ? null : res.Items.Items[0];
         }
 
@@ -263,8 +272,8 @@ namespace ZaldeRia.MsgRecall.OwaRecall
         }
 
         /// <summary>
-        /// Sends the recall request of a message to all its recipients: class
-        /// IPM_DALNORIX_RECALL, subject "Recall: " + subject, and a read receipt when bNotify.
+        /// Sends the recall request of a message to all its recipients, each in the field of the
+        /// original (To, Cc, Bcc): class IPM_DALNORIX_RECALL, subject "Recall: " + subject, and a read receipt when bNotify.
         /// </summary>
         public RcallRes RecallMsg(string sId, bool bNotify)
         {
@@ -279,10 +288,6 @@ namespace ZaldeRia.MsgRecall.OwaRecall
                 return res;
 
             MessageType orig = (MessageType)item;
-            List<EmailAddressType> rcps = new List<EmailAddressType>();
-            foreach (EmailAddressType[] list in new EmailAddressType[][] { orig.ToRecipients, orig.CcRecipients, orig.BccRecipients })
-                if (list != null)
-                    rcps.AddRange(list);
 
             MessageType msg = new MessageType();
             msg.ItemClass = rcalldefs.IPM_DALNORIX_RECALL;
@@ -290,7 +295,9 @@ namespace ZaldeRia.MsgRecall.OwaRecall
             msg.Body = new BodyType();
             msg.Body.BodyType1 = BodyTypeType.Text;
             msg.Body.Value = string.Format(rcalldefs.IPM_RECALL_BDY, orig.From.Item.Name ?? orig.From.Item.EmailAddress, orig.Subject);
-            msg.ToRecipients = rcps.ToArray();
+            msg.ToRecipients = orig.ToRecipients;
+            msg.CcRecipients = orig.CcRecipients;
+            msg.BccRecipients = orig.BccRecipients;
             msg.IsReadReceiptRequested = bNotify;
             msg.IsReadReceiptRequestedSpecified = true;
 
@@ -300,7 +307,7 @@ namespace ZaldeRia.MsgRecall.OwaRecall
             req.Items = new NonEmptyArrayOfAllItemsType();
             req.Items.Items = new ItemType[] { msg };
 
-            return (Answer<ResponseMessageType>(m_esb.CreateItem(req)) == null) ? RcallRes.RecallFailed : RcallRes.Success;
+            return (Answer<ResponseMessageType>(() => m_esb.CreateItem(req)) == null) ? RcallRes.RecallFailed : RcallRes.Success;
         }
     }
 }
