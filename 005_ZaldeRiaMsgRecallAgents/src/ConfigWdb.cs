@@ -39,9 +39,6 @@ namespace ZaldeRia.MsgRecall.Agents
             Refresh();
         }
 
-        public int Delay { get { return m_iDelay; } }
-        public bool Fallback { get { return m_bFallback; } }
-
         /// <summary>
         /// Folder the archived copies go to; empty while archiving is off.
         /// </summary>

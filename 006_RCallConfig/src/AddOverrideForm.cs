@@ -104,9 +104,9 @@ namespace RCallConfig
                 lpAddrList.Add(lvi.Text);
             }
             
-            this.DialogResult = DialogResult.OK;
             // Turns off the unsaved-changes prompt for this close.
             m_bCheckClose = false;
+            this.DialogResult = DialogResult.OK;
             this.Close();
         }
 

@@ -88,7 +88,7 @@ namespace RCallConfig
         }
 
         /// <summary>
-        /// Hands the stored licence key on to the licence module: 0 for a valid licence, else
+        /// Hands the stored license key on to the license module: 0 for a valid license, else
         /// its code with the reason in buf.
         /// </summary>
         public static uint LicenseChecks(IWDB wdb, StringBuilder buf, int iSize)

@@ -30,7 +30,7 @@ namespace RCallConfig
             this.label1.Name = "label1";
             this.label1.Size = new System.Drawing.Size(300, 13);
             this.label1.TabIndex = 0;
-            this.label1.Text = "Licence key:";
+            this.label1.Text = "License key:";
             // 
             // txtKey
             // 

@@ -6,7 +6,7 @@ using System.Text;
 namespace RCallConfig
 {
     /// <summary>
-    /// Licensing page: the licence key, and what the licence check says of it.
+    /// Licensing page: the license key, and what the license check says of it.
     /// </summary>
     public partial class LicenseProp : UserControl
     {

@@ -1,5 +1,5 @@
-// Stand-in for the vendor's licence module, which cannot be had here. It always refuses: no key
-// is valid, the result is 1 (no valid licence) and the reason is written into the buffer.
+// Stand-in for the vendor's license module, which cannot be had here. It always refuses: no key
+// is valid, the result is 1 (no valid license) and the reason is written into the buffer.
 namespace RCallLicense
 {
     using System.Text;
@@ -8,7 +8,7 @@ namespace RCallLicense
     {
         public static uint CheckLicense(string sKey, StringBuilder buf, int iSize)
         {
-            string sMsg = "No valid ZaldeRia Message Recall licence was found. Enter a licence key on the Licensing page.";
+            string sMsg = "No valid ZaldeRia Message Recall license was found. Enter a license key on the Licensing page.";
             buf.Append(sMsg.Length < iSize ? sMsg : sMsg.Substring(0, iSize - 1));
             return 1;
         }

@@ -63,9 +63,6 @@ namespace System.Data.SqlServerCe
 
     public class SqlCeParameter
     {
-        internal SqliteParameter m_param;
-
-        internal SqlCeParameter(SqliteParameter p) { m_param = p; }
     }
 
     public class SqlCeParameterCollection
@@ -76,7 +73,8 @@ namespace System.Data.SqlServerCe
 
         public SqlCeParameter AddWithValue(string sName, object value)
         {
-            return new SqlCeParameter(m_params.AddWithValue(sName, value));
+            m_params.AddWithValue(sName, value);
+            return new SqlCeParameter();
         }
     }
 

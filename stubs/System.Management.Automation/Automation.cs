@@ -1,7 +1,8 @@
 // Stand-in for PowerShell with the Exchange snap-in (System.Management.Automation). It answers
 // the cmdlets that InstEx07 sends (install-, enable-, uninstall-, get-transportagent,
 // Get-TransportServer, Get-OwaVirtualDirectory) from a state folder named by the environment
-// variable EXSHELL_STATE (default: "exshell" beside this assembly). The folder holds agents.txt
+// variable EXSHELL_STATE (default: "exshell" beside this assembly); install-transportagent refuses
+// an assembly file that does not exist. The folder holds agents.txt
 // (one installed agent a line: name, enabled, priority, factory, assembly path, tab-separated;
 // the transport host stand-in reads it), and the Pickup, Replay and owa folders.
 namespace System.Management.Automation
@@ -18,7 +19,6 @@ namespace System.Management.Automation
 
     public class PSSnapInException : Exception
     {
-        public PSSnapInException(string sMsg) : base(sMsg) { }
     }
 
     public class PSPropertyInfo
@@ -112,6 +112,8 @@ namespace System.Management.Automation
                     string sName = Arg(args, "Name");
                     if (agents.Exists(a => string.Compare(a[0], sName, true) == 0))
                         throw new InvalidOperationException("Transport agent \"" + sName + "\" already exists.");
+                    if (!File.Exists(Arg(args, "AssemblyPath").Replace('\\', '/')))
+                        throw new FileNotFoundException("The assembly file \"" + Arg(args, "AssemblyPath") + "\" doesn't exist.");
                     agents.Add(new string[] { sName, "False", (agents.Count + 1).ToString(), Arg(args, "TransportAgentFactory"), Arg(args, "AssemblyPath") });
                     WriteAgents(agents);
                     break;
@@ -128,21 +130,21 @@ namespace System.Management.Automation
 
                 case "get-transportagent":
                     NeedAgent(agent, sId);
-                    res.Add(Obj("Identity", agent[0], "Enabled", bool.Parse(agent[1]), "Priority", int.Parse(agent[2]),
+                    res.Add(Obj("Enabled", bool.Parse(agent[1]), "Priority", int.Parse(agent[2]),
                         "TransportAgentFactory", agent[3], "AssemblyPath", agent[4]));
                     break;
 
                 case "get-transportserver":
                     if (string.Compare(sId, Dns.GetHostName(), true) != 0)
                         throw new ArgumentException("The operation couldn't be performed because object '" + sId + "' couldn't be found.");
-                    res.Add(Obj("Identity", sId, "PickupDirectoryPath", Folder("Pickup"), "ReplayDirectoryPath", Folder("Replay")));
+                    res.Add(Obj("PickupDirectoryPath", Folder("Pickup"), "ReplayDirectoryPath", Folder("Replay")));
                     break;
 
                 case "get-owavirtualdirectory":
                     // Given relative to the current folder: on Windows this is a drive path, and
                     // under Mono an absolute path would start with '/'.
                     Uri here = new Uri(Directory.GetCurrentDirectory() + "/");
-                    res.Add(Obj("Name", "owa (Default Web Site)", "Path", Uri.UnescapeDataString(here.MakeRelativeUri(new Uri(Folder("owa"))).ToString())));
+                    res.Add(Obj("Path", Uri.UnescapeDataString(here.MakeRelativeUri(new Uri(Folder("owa"))).ToString())));
                     break;
 
                 default:

@@ -72,10 +72,10 @@ namespace ZaldeRia.EWS.EX07.SP1
                 return (StubMailbox)new XmlSerializer(typeof(StubMailbox)).Deserialize(fs);
         }
 
-        private static T Error<T>(string sText) where T : BaseResponseMessageType, new()
+        private static T Error<T>() where T : BaseResponseMessageType, new()
         {
             T res = new T();
-            res.ResponseMessages = new ArrayOfResponseMessagesType { Items = new ResponseMessageType[] { new ResponseMessageType { ResponseClass = ResponseClassType.Error, MessageText = sText } } };
+            res.ResponseMessages = new ArrayOfResponseMessagesType { Items = new ResponseMessageType[] { new ResponseMessageType { ResponseClass = ResponseClassType.Error } } };
             return res;
         }
 
@@ -98,7 +98,6 @@ namespace ZaldeRia.EWS.EX07.SP1
             FolderType fld = new FolderType
             {
                 FolderId = new FolderIdType { Id = f.Id },
-                ParentFolderId = new FolderIdType { Id = f.Parent },
                 DisplayName = f.Name,
                 TotalCount = mbx.Messages.Count(m => m.Folder == f.Id),
                 TotalCountSpecified = true,
@@ -160,7 +159,6 @@ namespace ZaldeRia.EWS.EX07.SP1
                 if (msg != null)
                 {
                     msg.From = (m.From == null) ? null : new SingleRecipientType { Item = Addr(m.From) };
-                    msg.Sender = msg.From;
                     msg.ToRecipients = Addrs(m.To);
                     msg.CcRecipients = Addrs(m.Cc);
                     msg.BccRecipients = Addrs(m.Bcc);
@@ -172,11 +170,11 @@ namespace ZaldeRia.EWS.EX07.SP1
         public GetFolderResponseType GetFolder(GetFolderType request)
         {
             if (!File.Exists(Setting("EwsStub.MailboxFile") ?? ""))
-                return Error<GetFolderResponseType>("ErrorNonExistentMailbox");
+                return Error<GetFolderResponseType>();  // ErrorNonExistentMailbox
             StubMailbox mbx = Load();
             StubFolder f = FindFolder(mbx, request.FolderIds[0]);
             if (f == null)
-                return Error<GetFolderResponseType>("ErrorFolderNotFound");
+                return Error<GetFolderResponseType>();  // ErrorFolderNotFound
             return Answer<GetFolderResponseType>(new FolderInfoResponseMessageType { Folders = new BaseFolderType[] { MakeFolder(mbx, f, request.FolderShape.AdditionalProperties) } });
         }
 
@@ -185,9 +183,9 @@ namespace ZaldeRia.EWS.EX07.SP1
             StubMailbox mbx = Load();
             StubFolder parent = FindFolder(mbx, request.ParentFolderIds[0]);
             if (parent == null)
-                return Error<FindFolderResponseType>("ErrorFolderNotFound");
+                return Error<FindFolderResponseType>();  // ErrorFolderNotFound
             BaseFolderType[] flds = mbx.Folders.Where(f => f.Parent == parent.Id).Select(f => (BaseFolderType)MakeFolder(mbx, f, null)).ToArray();
-            return Answer<FindFolderResponseType>(new FindFolderResponseMessageType { RootFolder = new FindFolderParentType { Folders = flds, TotalItemsInView = flds.Length } });
+            return Answer<FindFolderResponseType>(new FindFolderResponseMessageType { RootFolder = new FindFolderParentType { Folders = flds } });
         }
 
         /// <summary>
@@ -198,12 +196,11 @@ namespace ZaldeRia.EWS.EX07.SP1
             StubMailbox mbx = Load();
             StubFolder f = FindFolder(mbx, request.ParentFolderIds[0]);
             if (f == null)
-                return Error<FindItemResponseType>("ErrorFolderNotFound");
-            List<StubMessage> all = mbx.Messages.Where(m => m.Folder == f.Id).OrderByDescending(m => m.Sent ?? DateTime.MaxValue).ToList();
-            ItemType[] items = all.Skip(request.Item.Offset).Take(request.Item.MaxEntriesReturned).Select(m => MakeItem(m, false)).ToArray();
+                return Error<FindItemResponseType>();  // ErrorFolderNotFound
+            ItemType[] items = mbx.Messages.Where(m => m.Folder == f.Id).OrderByDescending(m => m.Sent ?? DateTime.MaxValue).Skip(request.Item.Offset).Take(request.Item.MaxEntriesReturned).Select(m => MakeItem(m, false)).ToArray();
             return Answer<FindItemResponseType>(new FindItemResponseMessageType
             {
-                RootFolder = new FindItemParentType { Item = new ArrayOfRealItemsType { Items = items }, TotalItemsInView = all.Count, IncludesLastItemInRange = request.Item.Offset + items.Length >= all.Count }
+                RootFolder = new FindItemParentType { Item = new ArrayOfRealItemsType { Items = items } }
             });
         }
 
@@ -211,7 +208,7 @@ namespace ZaldeRia.EWS.EX07.SP1
         {
             StubMessage m = Load().Messages.FirstOrDefault(x => x.Id == request.ItemIds[0].Id);
             if (m == null)
-                return Error<GetItemResponseType>("ErrorItemNotFound");
+                return Error<GetItemResponseType>();  // ErrorItemNotFound
             return Answer<GetItemResponseType>(new ItemInfoResponseMessageType { Items = new ArrayOfRealItemsType { Items = new ItemType[] { MakeItem(m, true) } } });
         }
 
@@ -219,7 +216,7 @@ namespace ZaldeRia.EWS.EX07.SP1
         {
             StubMailbox mbx = Load();
             if (string.Compare(request.UnresolvedEntry, mbx.OwnerDN, true) != 0 && string.Compare(request.UnresolvedEntry, mbx.Owner.Address, true) != 0)
-                return Error<ResolveNamesResponseType>("ErrorNameResolutionNoResults");
+                return Error<ResolveNamesResponseType>();  // ErrorNameResolutionNoResults
             ResolutionType res = new ResolutionType { Mailbox = Addr(mbx.Owner) };
             if (request.ReturnFullContactData)
                 res.Contact = new ContactItemType { DisplayName = mbx.Owner.Name };

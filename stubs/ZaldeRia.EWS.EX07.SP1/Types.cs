@@ -5,22 +5,22 @@ namespace ZaldeRia.EWS.EX07.SP1
 {
     using System;
 
-    public enum DistinguishedFolderIdNameType { root, msgfolderroot, inbox, drafts, sentitems, deleteditems, outbox }
+    public enum DistinguishedFolderIdNameType { msgfolderroot, sentitems }
     public enum UnindexedFieldURIType
     {
-        folderDisplayName, folderTotalCount, folderParentFolderId,
-        itemSubject, itemDateTimeSent, itemBody, itemItemClass, itemDisplayTo, itemIsDraft,
-        messageFrom, messageSender, messageToRecipients, messageCcRecipients, messageBccRecipients,
+        folderDisplayName, folderTotalCount,
+        itemSubject, itemDateTimeSent, itemBody,
+        messageFrom, messageToRecipients, messageCcRecipients, messageBccRecipients,
     }
-    public enum BodyTypeResponseType { Best, HTML, Text }
-    public enum BodyTypeType { HTML, Text }
+    public enum BodyTypeResponseType { Text }
+    public enum BodyTypeType { Text }
     public enum MapiPropertyTypeType { Binary, Boolean, Integer, String, SystemTime }
-    public enum DefaultShapeNamesType { IdOnly, Default, AllProperties }
-    public enum ResponseClassType { Success, Warning, Error }
-    public enum FolderQueryTraversalType { Shallow, Deep }
+    public enum DefaultShapeNamesType { IdOnly, Default }
+    public enum ResponseClassType { Success, Error }
+    public enum FolderQueryTraversalType { Shallow }
     public enum ItemQueryTraversalType { Shallow }
-    public enum IndexBasePointType { Beginning, End }
-    public enum MessageDispositionType { SaveOnly, SendOnly, SendAndSaveCopy }
+    public enum IndexBasePointType { Beginning }
+    public enum MessageDispositionType { SendOnly }
 
     public abstract class BasePathToElementType { }
     public class PathToUnindexedFieldType : BasePathToElementType { public UnindexedFieldURIType FieldURI; }
@@ -43,7 +43,6 @@ namespace ZaldeRia.EWS.EX07.SP1
     public class BaseFolderType
     {
         public FolderIdType FolderId;
-        public FolderIdType ParentFolderId;
         public string DisplayName;
         public int TotalCount;
         public bool TotalCountSpecified;
@@ -51,7 +50,7 @@ namespace ZaldeRia.EWS.EX07.SP1
     }
     public class FolderType : BaseFolderType { }
 
-    public class ItemIdType { public string Id; public string ChangeKey; }
+    public class ItemIdType { public string Id; }
     public class BodyType { public BodyTypeType BodyType1; public string Value; }
     public class EmailAddressType { public string Name; public string EmailAddress; public string RoutingType; }
     public class SingleRecipientType { public EmailAddressType Item; }
@@ -67,12 +66,10 @@ namespace ZaldeRia.EWS.EX07.SP1
         public string DisplayTo;
         public bool IsDraft;
         public bool IsDraftSpecified;
-        public ExtendedPropertyType[] ExtendedProperty;
     }
     public class MessageType : ItemType
     {
         public SingleRecipientType From;
-        public SingleRecipientType Sender;
         public EmailAddressType[] ToRecipients;
         public EmailAddressType[] CcRecipients;
         public EmailAddressType[] BccRecipients;
@@ -112,14 +109,14 @@ namespace ZaldeRia.EWS.EX07.SP1
     }
 
     // Responses
-    public class ResponseMessageType { public ResponseClassType ResponseClass; public string MessageText; }
+    public class ResponseMessageType { public ResponseClassType ResponseClass; }
     public class ArrayOfResponseMessagesType { public ResponseMessageType[] Items; }
     public class BaseResponseMessageType { public ArrayOfResponseMessagesType ResponseMessages; }
     public class FolderInfoResponseMessageType : ResponseMessageType { public BaseFolderType[] Folders; }
-    public class FindFolderParentType { public BaseFolderType[] Folders; public int TotalItemsInView; }
+    public class FindFolderParentType { public BaseFolderType[] Folders; }
     public class FindFolderResponseMessageType : ResponseMessageType { public FindFolderParentType RootFolder; }
     public class ArrayOfRealItemsType { public ItemType[] Items; }
-    public class FindItemParentType { public object Item; public int TotalItemsInView; public bool IncludesLastItemInRange; }
+    public class FindItemParentType { public object Item; }
     public class FindItemResponseMessageType : ResponseMessageType { public FindItemParentType RootFolder; }
     public class ItemInfoResponseMessageType : ResponseMessageType { public ArrayOfRealItemsType Items; }
     public class ArrayOfResolutionType { public ResolutionType[] Resolution; }

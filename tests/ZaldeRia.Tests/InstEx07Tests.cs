@@ -29,6 +29,7 @@ namespace ZaldeRia.Tests
             m_sState = Path.Combine(m_sDir, "exshell");
             Directory.CreateDirectory(m_sDir + "config");
             File.Copy("wdbConfig.dat", m_sDir + "config/wdbConfig.dat");
+            File.WriteAllText(m_sDir + CNST.RCALLAGENT_DLL, "");
             Environment.SetEnvironmentVariable("EXSHELL_STATE", m_sState);
             Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Powershell\1").SetValue("Install", 1, RegistryValueKind.DWord);
             Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\ZaldeRia Software", false);

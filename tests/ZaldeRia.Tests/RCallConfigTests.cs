@@ -115,7 +115,7 @@ namespace ZaldeRia.Tests
         }
 
         [Fact]
-        public void LicenceCheckRefuses()
+        public void LicenseCheckRefuses()
         {
             StringBuilder buf = new StringBuilder(512);
             CH.CfgProps.set_PropDat(RCallIDs.License_Key, "AAAA-BBBB-CCCC");

@@ -1,7 +1,7 @@
 namespace ZaldeRia.Diagnostics
 {
   /// <summary>
-  /// Lower values are more severe. The callers use several names for the same four levels.
+  /// Lower values are more severe.
   /// </summary>
   public enum LogType
   {
@@ -9,12 +9,10 @@ namespace ZaldeRia.Diagnostics
     WDEV_ERR = 2,
     WDEV_WRN = 3,
     WDEV_INF = 4,
-
     EVVINOR_CRI = WDEV_CRI,
     EVVINOR_ERR = WDEV_ERR,
     EVVINOR_WRN = WDEV_WRN,
     EVVINOR_INF = WDEV_INF,
-
     ERROR = WDEV_ERR,
     Error = WDEV_ERR,
     DT_ERROR = WDEV_ERR,
