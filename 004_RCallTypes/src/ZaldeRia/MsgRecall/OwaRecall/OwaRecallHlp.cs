@@ -47,7 +47,8 @@ namespace ZaldeRia.MsgRecall.OwaRecall
         }
 
         /// <summary>
-        /// The message of a one-request answer, or null when the call threw or EWS reported an error.
+        /// The message of a one-request answer, or null when the call threw or EWS reported an
+        /// error.
         /// </summary>
         private static T Answer<T>(Func<BaseResponseMessageType> call) where T : ResponseMessageType
         {
@@ -273,7 +274,8 @@ namespace ZaldeRia.MsgRecall.OwaRecall
 
         /// <summary>
         /// Sends the recall request of a message to all its recipients, each in the field of the
-        /// original (To, Cc, Bcc): class IPM_DALNORIX_RECALL, subject "Recall: " + subject, and a read receipt when bNotify.
+        /// original (To, Cc, Bcc): class IPM_DALNORIX_RECALL, subject "Recall: " + subject, and a
+        /// read receipt when bNotify.
         /// </summary>
         public RcallRes RecallMsg(string sId, bool bNotify)
         {
