@@ -133,8 +133,7 @@ using ZaldeRia.Diagnostics;
             AH.m_log.LogMessage(LogType.Transcript, "Begin SQLCePool::RecreateClientDatabase()");
             // CreateDatabase fails on an existing file, so any existing data is deleted here.
             if (File.Exists(sDBPath)) File.Delete(sDBPath);
-            SqlCeEngine engine = new SqlCeEngine(ClientConnString);
-            engine.CreateDatabase();
+            using (SqlCeEngine engine = new SqlCeEngine(ClientConnString)) engine.CreateDatabase();
             AH.m_log.LogMessage(LogType.Transcript, "Ready SQLCePool::RecreateClientDatabase()");
         }
         private void CreateDBScehma()
@@ -159,6 +158,7 @@ using ZaldeRia.Diagnostics;
                     "EmlStatus int NOT NULL DEFAULT (" + 1 + "), " +
                     "CONSTRAINT [aaaaaRegularEML_PK] PRIMARY KEY ([RecallSig]) )";
                     theCmd.ExecuteNonQuery();
+                    theCmd.Dispose();
 
                     theCmd = theConn.CreateCommand();
                     // Rows are keyed by MapiId.
@@ -176,6 +176,7 @@ using ZaldeRia.Diagnostics;
                     "RCallStatus int NOT NULL DEFAULT (" + 1 + "), " +
                     "CONSTRAINT [aaaaaRecallEML_PK] PRIMARY KEY ([MapiId]) )";
                     theCmd.ExecuteNonQuery();
+                    theCmd.Dispose();
 
                 }
 
@@ -223,7 +224,8 @@ using ZaldeRia.Diagnostics;
                 if (theRetConn == null)
                 {
                     theRetConn = new SqlCeConnection(ClientConnString);
-                    theRetConn.Open();
+                    try { theRetConn.Open(); }
+                    catch { theRetConn.Dispose(); throw; }
                     // At most MAX_CONN connections are tracked; any extra one is handed out
                     // untracked, and FreeConn disposes it instead of pooling it.
                     if (m_connSet.Count < MAX_CONN) m_connSet.Add(theRetConn, false);

@@ -804,8 +804,8 @@ namespace ZaldeRia.MsgRecall.Agents
 			string sRes = null;
 			bool bRes = false;
 			// The tick count is printed as 8 hex digits. When the name is taken, _1, _2 and so on
-			// are appended until CreateNew succeeds. The loop has no upper limit, so a lasting IO
-			// error such as a missing subdirectory keeps it retrying.
+			// are appended until CreateNew succeeds. Any other IO error, such as a missing
+			// subdirectory, gives null.
 			Int32 iTick = System.Environment.TickCount % Int32.MaxValue;
 			int i = 0;
 
@@ -846,6 +846,8 @@ namespace ZaldeRia.MsgRecall.Agents
 						}
 						catch (IOException)
 						{
+							// Any other IO failure, such as a missing folder, ends the search.
+							if (!File.Exists(sRes)) throw;
 							AH.m_log.LogMessage(LogType.DEBUGDATA, "File aready exists: " + sRes);
 						}
 					}
@@ -925,6 +927,8 @@ namespace ZaldeRia.MsgRecall.Agents
 			}
 			finally
 			{
+				if (null != fsEml) fsEml.Close();
+				if (null != sMimeStream) sMimeStream.Close();
 				AH.m_log.LogMessage(LogType.DEBUGDATA, "Ready SaveMail2Disk() = " + sFile);
 			}
 
@@ -953,7 +957,7 @@ namespace ZaldeRia.MsgRecall.Agents
 
 		/// <summary>
 		/// Like GetUniqueEmlFile, but the first name that Move or Copy accepts becomes the result.
-		/// Any IOException, not only an existing name, leads to the next suffix.
+		/// Only an existing name leads to the next suffix; any other IOException gives null.
 		/// </summary>
 		public static string CopyToUniqueFile(string sSrcFile, string sDestSubDir, string sPrfx, string sExt, bool bMove)
 		{
@@ -1004,6 +1008,8 @@ namespace ZaldeRia.MsgRecall.Agents
 						}
 						catch (IOException)
 						{
+							// Any other IO failure, such as a missing folder, ends the search.
+							if (!File.Exists(sRes)) throw;
 							AH.m_log.LogMessage(LogType.DEBUGDATA, "File aready exists: " + sRes);
 						}
 					}

@@ -22,7 +22,7 @@ namespace System.Data.SqlServerCe
         }
     }
 
-    public class SqlCeEngine
+    public class SqlCeEngine : IDisposable
     {
         private string m_sConn;
 
@@ -32,6 +32,8 @@ namespace System.Data.SqlServerCe
         {
             SqliteConnection.CreateFile(SqlCeConnection.DataSource(m_sConn));
         }
+
+        public void Dispose() { }
     }
 
     public class SqlCeConnection : IDisposable
@@ -78,7 +80,7 @@ namespace System.Data.SqlServerCe
         }
     }
 
-    public class SqlCeCommand
+    public class SqlCeCommand : IDisposable
     {
         internal SqliteCommand m_cmd;
 
@@ -101,6 +103,8 @@ namespace System.Data.SqlServerCe
             try { return m_cmd.ExecuteNonQuery(); }
             catch (SqliteException e) { throw new SqlCeException(e); }
         }
+
+        public void Dispose() { m_cmd.Dispose(); }
     }
 
     public class SqlCeDataAdapter

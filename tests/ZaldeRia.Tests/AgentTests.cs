@@ -4,6 +4,7 @@ namespace ZaldeRia.Tests
     using System.Data;
     using System.IO;
     using System.Reflection;
+    using System.Threading.Tasks;
     using Microsoft.Exchange.Data.Transport;
     using Microsoft.Exchange.Data.Transport.Routing;
     using Microsoft.Exchange.Data.Transport.Smtp;
@@ -229,6 +230,14 @@ namespace ZaldeRia.Tests
             Assert.Null(row);
             Assert.True(EmlDb.GetRegular("new", out row));
             Assert.NotNull(row);
+        }
+
+        [Fact]
+        public void MissingFolderOrSourceGivesNoName()
+        {
+            // Only a taken name leads to the next suffix; a missing folder or source ends the search.
+            Assert.True(Task.Run(() => Assert.Null(AH.GetUniqueEmlFile("none\\", "t_", "eml"))).Wait(5000));
+            Assert.True(Task.Run(() => Assert.Null(AH.CopyToUniqueFile(s_sDir + "none.dat", "jobs\\", "t_", "dat", true))).Wait(5000));
         }
 
         [Fact]
