@@ -45,7 +45,7 @@ namespace ZaldeRia.Tests
             log.LogMessage(LogType.EVVINOR_INF, "first information line");
             Assert.DoesNotContain("Critical Log Entries", File.ReadAllText(sLog));
             log.LogMessage(LogType.EVVINOR_ERR, "failure");
-            // The signature is written over the start of the first line.
+            // The signature is written as a line before the first entry.
             string[] lines = File.ReadAllLines(sLog);
             Assert.Equal("Critical Log Entries", lines[0]);
             Assert.EndsWith("\"INF: first information line\"", lines[1]);

@@ -143,7 +143,7 @@ namespace ZaldeRia.Diagnostics
             if (bMod)
             {
                 // Find dir part from spath argument
-                string sdiag = Path.GetDirectoryName(spath) + "\\" + EVVINOR_DIAG_DIR;
+                string sdiag = Path.Combine(Path.GetDirectoryName(spath), EVVINOR_DIAG_DIR);
                 if (Directory.Exists(sdiag))
                 {
                     spath = sdiag + "\\" + Path.GetFileName(spath);
@@ -298,15 +298,17 @@ namespace ZaldeRia.Diagnostics
                     {
                         // Not critical reports yet, but this is one, then mark file
 
+                        byte[] bEntries = File.ReadAllBytes(m_logFile);
                         FileStream fs = File.Open(m_logFile, FileMode.Open, FileAccess.ReadWrite, FileShare.None);
                         using (fs) // default for IDisposable instances
                         {
                             ASCIIEncoding asciiEncoding = new ASCIIEncoding();
 
-                            // Written at offset 0, over the first 22 bytes (20-character signature
-                            // plus CRLF). InitCriticalState expects it at the start of the first
-                            // line.
+                            // Written at offset 0 as a line of its own (20-character signature
+                            // plus CRLF), followed by the entries. InitCriticalState expects it at
+                            // the start of the first line.
                             fs.Write(asciiEncoding.GetBytes(EVVINOR_CRITICAL_SIG + "\r\n"), 0, EVVINOR_CRITICAL_SIG.Length + 2);
+                            fs.Write(bEntries, 0, bEntries.Length);
                             fs.Flush();
                             fs.Close();
                         }

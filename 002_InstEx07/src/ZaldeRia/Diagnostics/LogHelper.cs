@@ -53,7 +53,7 @@ namespace ZaldeRia.Diagnostics
             {
                 // The log goes to a diagnostics folder next to the given file, but only if that
                 // folder already exists. Otherwise it stays beside the file.
-                string sDir = Path.GetDirectoryName(spath) + "\\" + EVVINOR_DIAG_DIR;
+                string sDir = Path.Combine(Path.GetDirectoryName(spath), EVVINOR_DIAG_DIR);
                 if (Directory.Exists(sDir))
                 {
                     spath = sDir + "\\" + Path.GetFileName(spath);
@@ -189,10 +189,10 @@ namespace ZaldeRia.Diagnostics
                     if ((m_CriSz == 0) && (type <= LogType.EVVINOR_ERR))
                     {
 
-                        // This overwrites the first bytes of the file in place rather than
-                        // inserting, because the stream opens at offset 0. The signature line is
-                        // what InitCriticalState looks for after a restart, so critical mode
-                        // survives a new process.
+                        // The signature line is written before the entries. It is what
+                        // InitCriticalState looks for after a restart, so critical mode survives
+                        // a new process.
+                        byte[] bEntries = File.ReadAllBytes(m_logFile);
                         using (FileStream fstr = File.Open(m_logFile, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
                         {
                             ASCIIEncoding encASCII = new ASCIIEncoding();
@@ -200,6 +200,7 @@ namespace ZaldeRia.Diagnostics
                             // The byte count is the signature length plus 2 for CR LF. This holds
                             // because ASCII encodes one byte per character.
                             fstr.Write(encASCII.GetBytes(EVVINOR_CRITICAL_SIG + "\r\n"), 0, EVVINOR_CRITICAL_SIG.Length + 2);
+                            fstr.Write(bEntries, 0, bEntries.Length);
                             fstr.Flush();
                             fstr.Close();
                         }
