@@ -174,6 +174,7 @@ namespace InstEx07
         m_log.LogMessage(LogType.WDEV_ERR, "EXCEPTION!!");
         m_log.LogMessage(LogType.WDEV_ERR, "  Message:  " + ex.Message);
         m_log.LogMessage(LogType.WDEV_ERR, "  Source:   " + ex.Source);
+        throw;
       } finally {
         m_log.LogMessage(LogType.WDEV_INF, "Ready AutoInitPickup()");
       }
@@ -185,13 +186,15 @@ namespace InstEx07
     // ---------------------------------------------------------------------
     private void InitAdminEmail(IWDBRec cfgRec)
     {
+      RegistryKey hk = null;
+
       try {
         m_log.LogMessage(LogType.WDEV_INF, "Begin InitAdminEmail()");
         
         string sEml;
         int    iEmailType;
 
-        RegistryKey hk = Registry.LocalMachine.OpenSubKey(CNST.PRODUCT_REGPATH, true);      
+        hk = Registry.LocalMachine.OpenSubKey(CNST.PRODUCT_REGPATH, true);      
         sEml = (string)hk.GetValue(CNST.ADMIN_EMAIL_KEY, "");
         iEmailType = (int)hk.GetValue(CNST.ADMIN_EMAILTYPE_KEY, 0);
         
@@ -216,6 +219,9 @@ namespace InstEx07
         m_log.LogMessage(LogType.WDEV_ERR, "  Message:  " + ex.Message);
         m_log.LogMessage(LogType.WDEV_ERR, "  Source:   " + ex.Source);
       } finally {
+        if ( hk != null )
+          hk.Close();
+
         m_log.LogMessage(LogType.WDEV_INF, "Ready InitAdminEmail()");
       }
     }

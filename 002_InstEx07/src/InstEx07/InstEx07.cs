@@ -176,6 +176,10 @@ namespace InstEx07
                 m_log.LogMessage(LogType.EVVINOR_ERR, "  Source:   " + e.Source);
                 bRes = false;
             }
+            finally
+            {
+                if (key != null) key.Close();
+            }
 
             if (!bRes)
             {

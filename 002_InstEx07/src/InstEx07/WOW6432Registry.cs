@@ -67,7 +67,7 @@ namespace InstEx07
                 {
                     //get the value and type...
                     Object objValue =
-                        sourceKey.GetValue(sName);
+                        sourceKey.GetValue(sName, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
                     Microsoft.Win32.RegistryValueKind type =
                         sourceKey.GetValueKind(sName);
 
