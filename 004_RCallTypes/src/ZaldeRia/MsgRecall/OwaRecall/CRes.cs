@@ -35,8 +35,8 @@ public class CRes {
     // Returns null when the resource cannot be loaded, so callers must handle null.
     if (!GetEmbeddedFile("OwaRecallHlp", resName, out strm, out sErr)) return null;
     
-    System.IO.StreamReader file = new System.IO.StreamReader(strm);
-    return START_TAG + file.ReadToEnd() + END_TAG;
+    using (System.IO.StreamReader file = new System.IO.StreamReader(strm))
+      return START_TAG + file.ReadToEnd() + END_TAG;
   }
   static string GetNormalizedText(string resName){
     System.IO.Stream strm = null;
@@ -60,12 +60,22 @@ public class CRes {
           // Each function starts on a new line.
           if (s.StartsWith("function", StringComparison.InvariantCultureIgnoreCase))
             sbResult.Append("\r\n");
-          // Everything from the first "//" on the line is removed.
-          int nIndex = s.IndexOf("//");
+          // Everything from the first "//" outside a string literal on the line is removed.
+          int nIndex = -1;
+          char cQuote = '\0';
+          for (int i = 0; nIndex == -1 && i < s.Length - 1; i++){
+            if (cQuote != '\0'){
+              if (s[i] == '\\') i++;
+              else if (s[i] == cQuote) cQuote = '\0';
+            }
+            else if (s[i] == '"' || s[i] == '\'') cQuote = s[i];
+            else if (s[i] == '/' && s[i+1] == '/') nIndex = i;
+          }
           sbResult.Append(nIndex == -1 ? s : s.Substring(0,nIndex));
         }
       }
     } while(s != null);
+    file.Close();
     sbResult.Append(END_TAG);
 
     return sbResult.ToString();
