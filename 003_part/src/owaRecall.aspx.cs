@@ -277,6 +277,9 @@ public partial class owarecall : System.Web.UI.Page
         }
         catch (System.Exception exc)
         { 
+            // Disable email table and show error message
+            this.tblEmailList.Enabled = false;
+            this.MakeEmptyTableRow(String.Format(INFO_NO_MBX_ACCESS, HttpContext.Current.User.Identity.Name));
         }
         finally
         {
