@@ -29,7 +29,7 @@ namespace ZaldeRia.MsgRecall.Agents
         /// </summary>
         private static SqlCeParameter AddStringParameter(SqlCeCommand cmd, string sName, string sValue)
         {
-            return AddStringParameter(cmd, sName, sValue, 256, true);
+            return AddStringParameter(cmd, sName, sValue, AH.MRECALL_DB_SHORTSTR, true);
         }
 
 
@@ -75,7 +75,7 @@ namespace ZaldeRia.MsgRecall.Agents
                 cmd.Parameters.AddWithValue("@DeliveryTime", tmDelivery);
                 // The subject keeps its case because it is shown, not matched; it is still clipped
                 // to 255 when over 256.
-                AddStringParameter(cmd, "@Subject", sSubject, 256, false);
+                AddStringParameter(cmd, "@Subject", sSubject, AH.MRECALL_DB_SHORTSTR, false);
                 cmd.Parameters.AddWithValue("@EmlStatus", iStatus);
 
                 int iRet = cmd.ExecuteNonQuery();
@@ -160,10 +160,10 @@ namespace ZaldeRia.MsgRecall.Agents
                 AddStringParameter(cmd, "@MsgId", sMsgId);
                 // The EML path is upper-cased like the keys and may be up to 1024 characters;
                 // paths longer than that are cut to 1023 and will no longer point at the file.
-                AddStringParameter(cmd, "@EmlPath", sEmlPath, 1024, true);
+                AddStringParameter(cmd, "@EmlPath", sEmlPath, AH.MRECALL_DB_LONGSTR, true);
                 cmd.Parameters.AddWithValue("@ProcessTime", tmProcess);
                 cmd.Parameters.AddWithValue("@DeliveryTime", tmDelivery);
-                AddStringParameter(cmd, "@Subject", sSubject, 256, false);
+                AddStringParameter(cmd, "@Subject", sSubject, AH.MRECALL_DB_SHORTSTR, false);
                 AddStringParameter(cmd, "@RecallId", sRecallId);
                 AddStringParameter(cmd, "@RecallSig", sRecallSig);
                 cmd.Parameters.AddWithValue("@RecallNotify", bNotify);

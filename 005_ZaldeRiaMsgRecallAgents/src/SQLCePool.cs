@@ -107,7 +107,7 @@ using ZaldeRia.Diagnostics;
                     if (!m_bInit) throw new Exception("Not Initialized.");
                     bNeedCleanUp = true;
                     RecreateClientDatabase(m_sDBPath);
-                    CreateDBScehma();
+                    CreateDBSchema();
                     bNeedCleanUp = false;
                     bRet = true;
                 }
@@ -136,11 +136,11 @@ using ZaldeRia.Diagnostics;
             using (SqlCeEngine engine = new SqlCeEngine(ClientConnString)) engine.CreateDatabase();
             AH.m_log.LogMessage(LogType.Transcript, "Ready SQLCePool::RecreateClientDatabase()");
         }
-        private void CreateDBScehma()
+        private void CreateDBSchema()
         {
             try
             {
-                AH.m_log.LogMessage(LogType.Transcript, "Begin SQLCePool::CreateDBScehma()");
+                AH.m_log.LogMessage(LogType.Transcript, "Begin SQLCePool::CreateDBSchema()");
                 SqlCeCommand theCmd;
                 using (SqlCeConnection theConn = new SqlCeConnection(ClientConnString))
                 {
@@ -149,12 +149,12 @@ using ZaldeRia.Diagnostics;
                     // Rows are keyed by RecallSig.
                     theCmd.CommandText =
                     "CREATE TABLE RegularEML ( " +
-                    "RecallSig nvarchar (" + 256 + ") NOT NULL, " +
-                    "MapiId nvarchar (" + 256 + ") NOT NULL, " +
-                    "MsgId nvarchar (" + 256 + ") NOT NULL DEFAULT (''), " +
+                    "RecallSig nvarchar (" + AH.MRECALL_DB_SHORTSTR + ") NOT NULL, " +
+                    "MapiId nvarchar (" + AH.MRECALL_DB_SHORTSTR + ") NOT NULL, " +
+                    "MsgId nvarchar (" + AH.MRECALL_DB_SHORTSTR + ") NOT NULL DEFAULT (''), " +
                     "ProcessTime datetime NOT NULL DEFAULT ('1/1/2000'), " +
                     "DeliveryTime datetime NOT NULL DEFAULT ('1/1/2000'), " +
-                    "Subject nvarchar (" + 256 + ") NOT NULL DEFAULT (''), " +
+                    "Subject nvarchar (" + AH.MRECALL_DB_SHORTSTR + ") NOT NULL DEFAULT (''), " +
                     "EmlStatus int NOT NULL DEFAULT (" + 1 + "), " +
                     "CONSTRAINT [aaaaaRegularEML_PK] PRIMARY KEY ([RecallSig]) )";
                     theCmd.ExecuteNonQuery();
@@ -164,14 +164,14 @@ using ZaldeRia.Diagnostics;
                     // Rows are keyed by MapiId.
                     theCmd.CommandText =
                     "CREATE TABLE RecallEML ( " +
-                    "MapiId nvarchar (" + 256 + ") NOT NULL, " +
-                    "MsgId nvarchar (" + 256 + ") NOT NULL DEFAULT (''), " +
-                    "EmlPath nvarchar (" + 1024 + ") NOT NULL DEFAULT (''), " +
+                    "MapiId nvarchar (" + AH.MRECALL_DB_SHORTSTR + ") NOT NULL, " +
+                    "MsgId nvarchar (" + AH.MRECALL_DB_SHORTSTR + ") NOT NULL DEFAULT (''), " +
+                    "EmlPath nvarchar (" + AH.MRECALL_DB_LONGSTR + ") NOT NULL DEFAULT (''), " +
                     "ProcessTime datetime NOT NULL DEFAULT ('1/1/2000'), " +
                     "DeliveryTime datetime NOT NULL DEFAULT ('1/1/2000'), " +
-                    "Subject nvarchar (" + 256 + ") NOT NULL DEFAULT (''), " +
-                    "RecallId nvarchar (" + 256 + ") NOT NULL DEFAULT (''), " +
-                    "RecallSig nvarchar (" + 256 + ") NOT NULL DEFAULT (''), " +
+                    "Subject nvarchar (" + AH.MRECALL_DB_SHORTSTR + ") NOT NULL DEFAULT (''), " +
+                    "RecallId nvarchar (" + AH.MRECALL_DB_SHORTSTR + ") NOT NULL DEFAULT (''), " +
+                    "RecallSig nvarchar (" + AH.MRECALL_DB_SHORTSTR + ") NOT NULL DEFAULT (''), " +
                     "RecallNotify bit NOT NULL DEFAULT (0)," +
                     "RCallStatus int NOT NULL DEFAULT (" + 1 + "), " +
                     "CONSTRAINT [aaaaaRecallEML_PK] PRIMARY KEY ([MapiId]) )";
@@ -191,7 +191,7 @@ using ZaldeRia.Diagnostics;
             }
             finally
             {
-                AH.m_log.LogMessage(LogType.Transcript, "Ready SQLCePool::CreateDBScehma()");
+                AH.m_log.LogMessage(LogType.Transcript, "Ready SQLCePool::CreateDBSchema()");
             }
         }
         private string ClientConnString

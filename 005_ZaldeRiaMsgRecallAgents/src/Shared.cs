@@ -13,6 +13,7 @@ namespace ZaldeRia.MsgRecall.Agents
 	using System.IO;
 
 	using ZaldeRia.Diagnostics;
+	using RCallTypes;
 
 	/////////////////////////////////////////////////////////
 	//// SYNCHRONIZATION
@@ -897,16 +898,16 @@ namespace ZaldeRia.MsgRecall.Agents
 
 				// The envelope headers are written before the MIME content, so the file starts
 				// with X-Sender and X-Receiver lines.
-				bytes = asc.GetBytes("X-Sender:" + mail.FromAddress.ToString() + "\r\n");
+				bytes = asc.GetBytes(rcalldefs.X_SENDER_HEADER + ":" + mail.FromAddress.ToString() + "\r\n");
 				fsEml.Write(bytes, 0, bytes.Length);
 
 				foreach (EnvelopeRecipient rcp in mail.Recipients)
 				{
-					bytes = asc.GetBytes("X-Receiver:" + rcp.Address.ToString() + "\r\n");
+					bytes = asc.GetBytes(rcalldefs.X_RECIP_HEADER + ":" + rcp.Address.ToString() + "\r\n");
 					fsEml.Write(bytes, 0, bytes.Length);
 				}
 
-				bytes = asc.GetBytes("X-CreatedBy: MSExchange12\r\n");
+				bytes = asc.GetBytes(rcalldefs.X_FIXED_HEADERS);
 				fsEml.Write(bytes, 0, bytes.Length);
 
 				do
@@ -1034,7 +1035,7 @@ namespace ZaldeRia.MsgRecall.Agents
 
             // The job file is built under works and only then moved into jobs, so a reader of jobs
             // never sees a half-written file.
-            string sTemp = GetUniqueEmlFile("works\\", "job_", "dat");
+            string sTemp = GetUniqueEmlFile(rcalldefs.CFGDAT_TEMPDIR, rcalldefs.CFGDAT_JOB_FPRFX, "dat");
 
             try
             {
@@ -1069,7 +1070,7 @@ namespace ZaldeRia.MsgRecall.Agents
                 jdb.Append(rec);
                 jdb.Close();
 
-                sRes = CopyToUniqueFile(sTemp, "jobs\\", "job_", "dat", true);
+                sRes = CopyToUniqueFile(sTemp, rcalldefs.CFGDAT_JOBSDIR, rcalldefs.CFGDAT_JOB_FPRFX, "dat", true);
 				// Set to null after the move, so finally does not delete the file that was moved.
 				// If anything before this throws, the temp file is deleted.
 				sTemp = null;

@@ -71,9 +71,8 @@ namespace RCallConfig
                 if (sData == string.Empty) continue;
                 if (!m_Validation.Invoke(ref sData))
                 {
-                    MessageBox.Show("Invalid address format. " + 
-                        "Enter an email in the format something@something. You may also use wildcards as follows *@domain and *@*.domain",
-                        "ZaldeRia Message Recall", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                    MessageBox.Show(SR.FAILED_EMAIL_VALIDATION,
+                        SR.APP_CAPTION, MessageBoxButtons.OK, MessageBoxIcon.Hand);
                     // Selects the line as typed, untrimmed. IndexOf finds its first occurrence in
                     // the box.
                     int iPos = textEntries.Text.IndexOf(sLine);

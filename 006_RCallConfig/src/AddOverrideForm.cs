@@ -129,7 +129,7 @@ namespace RCallConfig
             // Cancel, the close box and Escape all come here; answering No keeps the dialog open.
             if (this.Modified && m_bCheckClose)
             {
-                DialogResult res = MessageBox.Show("Are you sure you want to close without Saving?", "ZaldeRia Message Recall", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+                DialogResult res = MessageBox.Show(SR.CONFIRM_OVER_CLOSE, SR.APP_CAPTION, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
                 e.Cancel = (res == DialogResult.No);
             }
         }
@@ -183,7 +183,7 @@ namespace RCallConfig
         #region recipients
         private void toolBtnAdd_Click(object sender, EventArgs e)
         {
-            using (AddListForm frmAdd = new AddListForm("Email Addresses", "Add new email addresses. Separate multiple entries with carriage returns. Enter addresses in the format something@something. You may also use wildcards as follows *@domain and *@*.domain", ValidateAdd))
+            using (AddListForm frmAdd = new AddListForm(SR.ADD_ADDRESSES_TITLE, SR.ADD_ADDRESSES_DESC, ValidateAdd))
             {
                 if (frmAdd.ShowDialog() == DialogResult.OK)
                 {
@@ -211,7 +211,7 @@ namespace RCallConfig
         }
         private void toolBtnRemove_Click(object sender, EventArgs e)
         {
-            if (listUsers.SelectedItems.Count > 0 && MessageBox.Show("Are you sure you want to remove the selected items?", "ZaldeRia Message Recall", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
+            if (listUsers.SelectedItems.Count > 0 && MessageBox.Show(SR.CONFIRM_ADDR_DELETE, SR.APP_CAPTION, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
             {
                 foreach (ListViewItem lvi in listUsers.SelectedItems)
                 {
@@ -268,7 +268,7 @@ namespace RCallConfig
             string sTemp = e.Label;
             if (!ValidateEmail(ref sTemp, true))
             {
-                MessageBox.Show("Invalid address format. Enter an email in the format something@something. You may also use wildcards as follows *@domain and *@*.domain", "ZaldeRia Message Recall", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(SR.FAILED_EMAIL_VALIDATION, SR.APP_CAPTION, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 e.CancelEdit = true;
                 return;
             }
@@ -277,7 +277,7 @@ namespace RCallConfig
             // itself. The match ignores case.
             if (FindInList(sTemp, e.Item) != -1)
             {
-                MessageBox.Show("Same address already present", "ZaldeRia Message Recall", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(SR.FAILED_EMAIL_DOUBLE, SR.APP_CAPTION, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 e.CancelEdit = true;
                 return;
             }
@@ -381,7 +381,7 @@ namespace RCallConfig
             String sName = textName.Text.Trim();
             if (sName.Length <= 0)
             {
-                MessageBox.Show("Please specify a valid name.", "ZaldeRia Message Recall", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(SR.FAILED_EMPTY_OVER_NAME, SR.APP_CAPTION, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 textName.Focus();
                 return false;
             }
@@ -392,7 +392,7 @@ namespace RCallConfig
 				{
 					if (String.Compare(lvi.Text, sName, true) == 0)
 					{
-						MessageBox.Show("Name is already in use by another group of settings. Change this to a unique name.", "ZaldeRia Message Recall", MessageBoxButtons.OK, MessageBoxIcon.Error);
+						MessageBox.Show(SR.FAILED_OVER_NAME_IN_USE, SR.APP_CAPTION, MessageBoxButtons.OK, MessageBoxIcon.Error);
 						textName.Focus();
 						return false;
 					}
@@ -400,12 +400,12 @@ namespace RCallConfig
 			}
             if (!checkOverDelay.Checked && !checkOverFallback.Checked)
             {
-                MessageBox.Show("Nothing to override! Both email retention and fallback settings are disabled. At least one has to be enabled to indicate which settings are to be overridden.", "ZaldeRia Message Recall", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(SR.FAILED_NOTHING_TO_OVER, SR.APP_CAPTION, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return false;
             }
             if (listUsers.Items.Count <= 0)
             {
-                MessageBox.Show("The address list is empty. One or more addresses/domains must be specified for these setting to be applied.", "ZaldeRia Message Recall", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(SR.FAILED_EMPTY_ADDRLIST, SR.APP_CAPTION, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return false;
             }
 

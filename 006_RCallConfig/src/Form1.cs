@@ -31,7 +31,7 @@ namespace RCallConfig {
       // StartPage returns a node Name ("General" or "Licensing"), so it must match a key set in
       // InitializeTree. Selecting the node fires BeforeSelect and AfterSelect, which show the
       // page.
-      treeView1.SelectedNode = treeView1.Nodes["Root"].Nodes[StartPage()];
+      treeView1.SelectedNode = treeView1.Nodes[SR.NODE_NAME_ROOT].Nodes[StartPage()];
       // Cleared last, so the window opens with nothing pending even if CfgChange fired while pages
       // were created or first shown.
       btnApplyCfg.Enabled = false;
@@ -150,7 +150,7 @@ TreeNode treeNode7 = new TreeNode();
 TreeNode treeNode8 = new TreeNode();
 TreeNode treeNode9 = new TreeNode();
 
-TreeNode treeNode10 = new TreeNode("Message Recall Configuration", new TreeNode[] {
+TreeNode treeNode10 = new TreeNode(SR.NODE_DISPLAY_ROOT, new TreeNode[] {
     treeNode3,
     treeNode4,
     treeNode5,
@@ -159,29 +159,29 @@ TreeNode treeNode10 = new TreeNode("Message Recall Configuration", new TreeNode[
     treeNode8,
     treeNode9});
 
-          treeNode3.Name = "General";
-          treeNode3.Text = "General";
+          treeNode3.Name = SR.NODE_NAME_GENERAL;
+          treeNode3.Text = SR.NODE_DISPLAY_GENERAL;
 
-          treeNode4.Name = "Archiving";
-          treeNode4.Text = "Archiving";
+          treeNode4.Name = SR.NODE_NAME_ARCHIVING;
+          treeNode4.Text = SR.NODE_DISPLAY_ARCHIVING;
 
-          treeNode5.Name = "Logging";
-          treeNode5.Text = "Logging";
+          treeNode5.Name = SR.NODE_NAME_LOGGING;
+          treeNode5.Text = SR.NODE_DISPLAY_LOGGING;
 
-          treeNode6.Name = "Status";
-          treeNode6.Text = "Status Reporting";
+          treeNode6.Name = SR.NODE_NAME_STATUS;
+          treeNode6.Text = SR.NODE_DISPLAY_STATUS;
 
-          treeNode7.Name = "Users";
-          treeNode7.Text = "Users";
+          treeNode7.Name = SR.NODE_NAME_USERS;
+          treeNode7.Text = SR.NODE_DISPLAY_USERS;
 
-          treeNode8.Name = "Licensing";
-          treeNode8.Text = "Licensing";
+          treeNode8.Name = SR.NODE_NAME_LICENSING;
+          treeNode8.Text = SR.NODE_DISPLAY_LICENSING;
 
-          treeNode9.Name = "Misc";
-          treeNode9.Text = "Miscellaneous";
+          treeNode9.Name = SR.NODE_NAME_MISC;
+          treeNode9.Text = SR.NODE_DISPLAY_MISC;
 
-          treeNode10.Name = "Root";
-          treeNode10.Text = "Message Recall Configuration";
+          treeNode10.Name = SR.NODE_NAME_ROOT;
+          treeNode10.Text = SR.NODE_DISPLAY_ROOT;
 
 treeView1.Nodes.AddRange(new TreeNode[] { treeNode10});
           treeView1.ExpandAll();
@@ -191,27 +191,27 @@ treeView1.Nodes.AddRange(new TreeNode[] { treeNode10});
     private void treeView1_AfterSelect(object sender, TreeViewEventArgs e) {
       string nm = treeView1.SelectedNode.Name;
 
-      m_pageGeneral.Visible = ((nm.CompareTo("General") == 0) || (nm.CompareTo("Root") == 0));
+      m_pageGeneral.Visible = ((nm.CompareTo(SR.NODE_NAME_GENERAL) == 0) || (nm.CompareTo(SR.NODE_NAME_ROOT) == 0));
       // Pages are enabled only when CH.IsInit holds. BeforeSelect validates enabled pages only, so
       // an uninitialised database never blocks navigation.
       m_pageGeneral.Enabled = (CH.IsInit && m_pageGeneral.Visible);
 
-      m_pageArchive.Visible = (nm.CompareTo("Archiving") == 0);
+      m_pageArchive.Visible = (nm.CompareTo(SR.NODE_NAME_ARCHIVING) == 0);
       m_pageArchive.Enabled = (CH.IsInit && m_pageArchive.Visible);
       
-m_pageLog.Visible = (nm.CompareTo("Logging") == 0);
+m_pageLog.Visible = (nm.CompareTo(SR.NODE_NAME_LOGGING) == 0);
       m_pageLog.Enabled = (CH.IsInit && m_pageLog.Visible);
 
-      m_pageStatus.Visible = (nm.CompareTo("Status") == 0);
+      m_pageStatus.Visible = (nm.CompareTo(SR.NODE_NAME_STATUS) == 0);
       m_pageStatus.Enabled = (CH.IsInit && m_pageStatus.Visible);
 
-      m_pageUsers.Visible = (nm.CompareTo("Users") == 0);
+      m_pageUsers.Visible = (nm.CompareTo(SR.NODE_NAME_USERS) == 0);
       m_pageUsers.Enabled = (CH.IsInit && m_pageUsers.Visible);
 
-      m_pageLic.Visible = (nm.CompareTo("Licensing") == 0);
+      m_pageLic.Visible = (nm.CompareTo(SR.NODE_NAME_LICENSING) == 0);
       m_pageLic.Enabled = (CH.IsInit && m_pageLic.Visible);
 
-      m_pageMisc.Visible = (nm.CompareTo("Misc") == 0);
+      m_pageMisc.Visible = (nm.CompareTo(SR.NODE_NAME_MISC) == 0);
       m_pageMisc.Enabled = (CH.IsInit && m_pageMisc.Visible);
 }
 
@@ -233,9 +233,9 @@ m_pageLog.Visible = (nm.CompareTo("Logging") == 0);
 
       // Setting SelectedNode here raises BeforeSelect again for "General", which validates and
       // selects normally.
-      if (e.Node.Name.CompareTo("Root") == 0) { // select 'General' instead of 'Root'
+      if (e.Node.Name.CompareTo(SR.NODE_NAME_ROOT) == 0) { // select 'General' instead of 'Root'
         e.Cancel = true;
-        treeView1.SelectedNode = treeView1.Nodes["Root"].Nodes["General"];
+        treeView1.SelectedNode = treeView1.Nodes[SR.NODE_NAME_ROOT].Nodes[SR.NODE_NAME_GENERAL];
       }
     }
 
@@ -252,8 +252,8 @@ m_pageLog.Visible = (nm.CompareTo("Logging") == 0);
       if (btnApplyCfg.Enabled) { // prompt user to save pending changes
         DialogResult dlgResult;
 
-        dlgResult = MessageBox.Show("The configuration changed. Would you like to save changes now?",
-                    "ZaldeRia Message Recall",
+        dlgResult = MessageBox.Show(SR.CONFIRM_SAVE_CHANGES,
+                    SR.APP_CAPTION,
                     MessageBoxButtons.YesNoCancel,
                     MessageBoxIcon.Warning);
 
@@ -275,19 +275,19 @@ m_pageLog.Visible = (nm.CompareTo("Logging") == 0);
     }
 
     private string StartPage() {
-      string page = "General"; // return this if all else defaults...
+      string page = SR.NODE_NAME_GENERAL; // return this if all else defaults...
       StringBuilder buf = new StringBuilder(512);
 
       // Without an initialised database, no service or license checks are made.
       if (!CH.IsInit)
-        return "General";
+        return SR.NODE_NAME_GENERAL;
 
       try {
         // The same buffer is reused for both checks. This message is shown only when the call
         // returns 0 and wrote text.
         if (CH.AttendantStarted(buf, buf.Capacity + 1) == 0 && (buf.Length > 0))
           MessageBox.Show(buf.ToString(),
-                    "ZaldeRia Message Recall",
+                    SR.APP_CAPTION,
                     MessageBoxButtons.OK,
                     MessageBoxIcon.Warning);
 
@@ -300,13 +300,13 @@ m_pageLog.Visible = (nm.CompareTo("Logging") == 0);
           case 4:
           case 5:
           case 6:
-            page = "Licensing";
+            page = SR.NODE_NAME_LICENSING;
             break;
         }
 
         if (buf.Length > 0) {
           MessageBox.Show(buf.ToString(),
-                  "ZaldeRia Message Recall",
+                  SR.APP_CAPTION,
                   MessageBoxButtons.OK,
                   MessageBoxIcon.Warning);
         }
@@ -352,15 +352,15 @@ m_pageLog.Visible = (nm.CompareTo("Logging") == 0);
       catch (COMException err2) {
         string errDesc;
 
-        errDesc = string.Format("Failed: On writing configuration changes to database.\r\n\r\nDetails: {0} ({1})", err2.Message, err2.ErrorCode);
+        errDesc = string.Format(SR.FAILED_SAVE_DB + "\r\n\r\nDetails: {0} ({1})", err2.Message, err2.ErrorCode);
         MessageBox.Show(errDesc,
-                        "ZaldeRia Message Recall",
+                        SR.APP_CAPTION,
                         MessageBoxButtons.OK,
                         MessageBoxIcon.Error);
       }
       catch {
-        MessageBox.Show("Failed: On writing configuration changes to database.",
-                        "ZaldeRia Message Recall",
+        MessageBox.Show(SR.FAILED_SAVE_DB,
+                        SR.APP_CAPTION,
                         MessageBoxButtons.OK,
                         MessageBoxIcon.Error);
       }

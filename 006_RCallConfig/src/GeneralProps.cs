@@ -180,8 +180,8 @@ namespace RCallConfig
         {
             if (listOverrides.SelectedItems.Count > 0)
             {
-                if (MessageBox.Show("Are you sure you want to remove the selected items?",
-                    "ZaldeRia Message Recall", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
+                if (MessageBox.Show(SR.CONFIRM_OVER_DELETE,
+                    SR.APP_CAPTION, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
                 {
                     foreach (ListViewItem l in listOverrides.SelectedItems)
                     {

@@ -31,7 +31,7 @@ namespace InstEx07
       // Version detection runs once per process: the result is cached in Program._rcall_ver, so
       // later calls load the matching snap-in directly. If the cache is reset to zero, the next
       // call probes again.
-      if ( (int)Program._rcall_ver == 0 ) {
+      if ( Program._rcall_ver == MSGRCALL_VER.RCALL_VER_UNKNOWN ) {
         m_log.LogMessage(LogType.WDEV_INF, "Detecting Exchange version...");
           
         try {

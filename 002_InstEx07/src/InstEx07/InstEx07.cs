@@ -64,9 +64,8 @@ namespace InstEx07
             {
                 sRes = Assembly.GetExecutingAssembly().Location;
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                e.ToString();
                 sRes = null;
             }
             return sRes;
@@ -137,7 +136,7 @@ namespace InstEx07
 
                 if (bRes)
                 {
-                    dRes = MessageBox.Show("The ZaldeRia Message Recall configuration is running. Close this and click on Retry, otherwise click on Cancel to exit.", "Setup - ZaldeRia Message Recall", MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
+                    dRes = MessageBox.Show(CNST.STR_CLOSE_CONFIG, CNST.STR_CAPTION, MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                 }
 
             } while ((dRes == DialogResult.Retry) && (bRes != false));
@@ -183,7 +182,7 @@ namespace InstEx07
 
             if (!bRes)
             {
-                MessageBox.Show("Power Shell not found!\r\n\r\nMake sure ZaldeRia Message Recall is installed on an Exchange 2007/2010 Hub Transport Server.\r\n", "Setup - ZaldeRia Message Recall", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(CNST.STR_SHELL_NOT_INSTALLED, CNST.STR_CAPTION, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
 
             return bRes;
@@ -239,15 +238,14 @@ namespace InstEx07
                 {
                     if (bFull)
                     {
-                        MessageBox.Show("ZaldeRia Message Recall was successfully intialized with the current MS Exchange configuration.",
-                            "Setup - ZaldeRia Message Recall", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                        MessageBox.Show(CNST.STR_AUTOINIT_OK,
+                            CNST.STR_CAPTION, MessageBoxButtons.OK, MessageBoxIcon.Information);
                     }
                 }
                 else
                 {
-                    MessageBox.Show("Problems were encountered on initializing ZaldeRia Message Recall with the current " +
-                        "MS Exchange configuration. Message Recall will be initialized with a default set of settings.",
-                        "Setup - ZaldeRia Message Recall", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    MessageBox.Show(CNST.STR_AUTOINIT_FAIL,
+                        CNST.STR_CAPTION, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 }
             }
             catch (Exception e)
@@ -262,7 +260,7 @@ namespace InstEx07
             {
                 MessageBox.Show("ERROR: Failed on installing the ZaldeRia Message Recall Agent\r\n" +
                     "Please contact ZaldeRia Support on support@vendor.example\r\n",
-                    "Setup - ZaldeRia Message Recall", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    CNST.STR_CAPTION, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
 
             return (bRes) ? 0 : 1;
@@ -322,15 +320,14 @@ namespace InstEx07
                 {
                     if (bFull)
                     {
-                        MessageBox.Show("ZaldeRia Message Recall was successfully intialized with the current MS Exchange configuration.",
-                            "Setup - ZaldeRia Message Recall", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                        MessageBox.Show(CNST.STR_AUTOINIT_OK,
+                            CNST.STR_CAPTION, MessageBoxButtons.OK, MessageBoxIcon.Information);
                     }
                 }
                 else
                 {
-                    MessageBox.Show("Problems were encountered on initializing ZaldeRia Message Recall with the current " +
-                        "MS Exchange configuration. Message Recall will be initialized with a default set of settings.",
-                        "Setup - ZaldeRia Message Recall", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    MessageBox.Show(CNST.STR_AUTOINIT_FAIL,
+                        CNST.STR_CAPTION, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 }
 
                 // Reported as success even when initialisation fell back to defaults. Only an
@@ -342,9 +339,8 @@ namespace InstEx07
                 m_log.LogMessage(LogType.EVVINOR_ERR, "EXCEPTION in AutoInit()");
                 m_log.LogMessage(LogType.EVVINOR_ERR, "  Message:  " + e.Message);
                 m_log.LogMessage(LogType.EVVINOR_ERR, "  Source:   " + e.Source);
-                MessageBox.Show("Problems were encountered on initializing ZaldeRia Message Recall with the current " +
-                    "MS Exchange configuration. Message Recall will be initialized with a default set of settings.",
-                    "Setup - ZaldeRia Message Recall", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                MessageBox.Show(CNST.STR_AUTOINIT_FAIL,
+                    CNST.STR_CAPTION, MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
                 bRes = false;
             }
@@ -371,7 +367,7 @@ namespace InstEx07
                         "Get-TransportAgent\r\n\r\n" +
                         "If this succeeds try re-installing ZaldeRia Message Recall.\r\n\r\n" +
                         "For further assistance contact Support on support@vendor.example",
-                        "Diagnostics - ZaldeRia Message Recall", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        CNST.STR_DIAG_CAPTION, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     break;
 
                 case MSGRCALL_DIAG.BROKEN:
@@ -379,7 +375,7 @@ namespace InstEx07
                         "Some of the ZaldeRia Message Recall components are not correctly installed. " +
                         "Please re-install.\r\n\r\n" +
                         "For further assistance contact Support on support@vendor.example",
-                        "Diagnostics - ZaldeRia Message Recall", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        CNST.STR_DIAG_CAPTION, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     break;
             }
 
@@ -392,12 +388,12 @@ namespace InstEx07
                     "to run the MS Exchange Command Shell cmdlet:\r\n" +
                     "Get-TransportAgent\r\n\r\n" +
                     "For further assistance contact Support on support@vendor.example",
-                    "Diagnostics - ZaldeRia Message Recall", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    CNST.STR_DIAG_CAPTION, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             else
             {
-                MessageBox.Show(string.Format("Pickup/Replay directories successfully read.\r\n Pickup:\r\n {0}\r\n\r\n Replay:\r\n {1}", sPickUp, sReplay),
-                    "Diagnostics - ZaldeRia Message Recall", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                MessageBox.Show(string.Format(CNST.STR_DIAG_PICKUP_OK, sPickUp, sReplay),
+                    CNST.STR_DIAG_CAPTION, MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
 
             string sOWA = "";
@@ -408,12 +404,12 @@ namespace InstEx07
                     "to run the MS Exchange Command Shell cmdlet:\r\n" +
                     "Get-OwaVirtualDirectory\r\n\r\n" +
                     "For further assistance contact Support on support@vendor.example",
-                    "Diagnostics - ZaldeRia Message Recall", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    CNST.STR_DIAG_CAPTION, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             else
             {
-                MessageBox.Show(string.Format("OWA Virtual Directory Path successfully read:\r\n {0}", sOWA),
-                    "Diagnostics - ZaldeRia Message Recall", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                MessageBox.Show(string.Format(CNST.STR_DIAG_OWADIR_OK, sOWA),
+                    CNST.STR_DIAG_CAPTION, MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
 
             return 0;

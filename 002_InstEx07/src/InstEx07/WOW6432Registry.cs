@@ -150,7 +150,7 @@ namespace InstEx07
             // A one-time snapshot: settings changed later in the 64-bit key are not mirrored until
             // this runs again.
             CopyKey(Microsoft.Win32.Registry.LocalMachine,
-                @"SOFTWARE\ZaldeRia Software\ZaldeRia Message Recall",
+                CNST.PRODUCT_REGPATH,
                 @"SOFTWARE\Wow6432Node\ZaldeRia Software\ZaldeRia Message Recall");
         }
 
