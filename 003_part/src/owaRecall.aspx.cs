@@ -21,7 +21,7 @@ public partial class owarecall : System.Web.UI.Page
 {
     #region Private Constants
     // Title text
-    private const string TXT_EML_T0_CLMN = "To";
+    private const string TXT_EML_TO_CLMN = "To";
     private const string TXT_EML_SBJ_CLMN = "Subject";
     private const string TXT_EML_SENT_CLMN = "Sent";
     private const string TXT_USRMBX_LABEL = " mailbox - ";
@@ -205,7 +205,7 @@ public partial class owarecall : System.Web.UI.Page
         this.FillPageInfo();
 
         // Start at first message
-        this.itemShift.Value = ((Int32)0).ToString();
+        this.itemShift.Value = "0";
 
         // Add folder selector event handler
         this.linkFolders.Attributes.Add("onclick", (this.linkFolders.Enabled ? "return DoOpenFolders();" : "return false;"));
@@ -275,7 +275,7 @@ public partial class owarecall : System.Web.UI.Page
             }
 
         }
-        catch (System.Exception exc)
+        catch (System.Exception)
         { 
             // Disable email table and show error message
             this.tblEmailList.Enabled = false;
@@ -575,7 +575,7 @@ public partial class owarecall : System.Web.UI.Page
         // Get total email count
         if (this.lblFldTot.Text.Length == 0)
         {
-            this.itemOffset.Text = ((Int32)1).ToString();
+            this.itemOffset.Text = "1";
             iOff = 0;
             this.RefreshFolderTotal(orHelp, sFldId);
         }
@@ -597,7 +597,7 @@ public partial class owarecall : System.Web.UI.Page
             // Create email table header
             TableHeaderRow tblHdr = new TableHeaderRow();            
             TableHeaderCell clmnEmlTo = new TableHeaderCell();
-            clmnEmlTo.Text = TXT_EML_T0_CLMN;
+            clmnEmlTo.Text = TXT_EML_TO_CLMN;
             clmnEmlTo.Style[HtmlTextWriterStyle.Width] = "150px";
             tblHdr.Cells.Add(clmnEmlTo);
             TableHeaderCell clmnEmlSbj = new TableHeaderCell();
@@ -820,15 +820,14 @@ public partial class owarecall : System.Web.UI.Page
         TableRow hdrRow = new TableRow();
         TableCell clmnEml = new TableCell();
 
-        clmnEml.Text = "<b>Sent: </b>";
+        clmnEml.Text = "<b>" + TXT_RC_DATE + "</b>";
         clmnEml.Style.Add("Width", "6em");
         hdrRow.Cells.Add(clmnEml);
 
         string sTxt = "";
         if (msgProps.DateTimeSentSpecified)
         {
-            DateTime t = msgProps.DateTimeSent;
-            DateTime ot = t.ToLocalTime();
+            DateTime ot = msgProps.DateTimeSent.ToLocalTime();
             sTxt = ot.ToLongDateString()+" "+ msgProps.DateTimeSent.ToLocalTime().ToShortTimeString();
         }
 
@@ -1003,7 +1002,7 @@ public partial class owarecall : System.Web.UI.Page
                 // Call Recall
                 rclRes = orHelp.RecallMsg(this.currentMsgId.Value, this.chkRecallNotif.Checked);
             }
-            catch (System.Exception exc)
+            catch (System.Exception)
             {
                 // Send unexpected
                 rclRes = RcallRes.Unexpected;

@@ -48,7 +48,7 @@ namespace NTFSAccess {
 
             // /add and /remove use the same mask, so /remove takes back what /add granted. Delete,
             // ChangePermissions and TakeOwnership are not included.
-            FileSystemRights rigths = FileSystemRights.ReadData |
+            FileSystemRights rights = FileSystemRights.ReadData |
                 FileSystemRights.WriteData |
                 FileSystemRights.AppendData |
                 FileSystemRights.ReadExtendedAttributes |
@@ -63,9 +63,9 @@ namespace NTFSAccess {
             if (args.Length == 2 && (string.Compare(args[0], "/trace", true) == 0 || string.Compare(args[0], "-trace", true) == 0)) {
                 res = ac.TraceDirectorySecurity(args[1], out sres);
             } else if (args.Length == 2 && (string.Compare(args[0], "/add", true) == 0 || string.Compare(args[0], "-add", true) == 0)) {
-                res = ac.AddDirectorySecurity(args[1], rigths, AccessControlType.Allow, out sres);
+                res = ac.AddDirectorySecurity(args[1], rights, AccessControlType.Allow, out sres);
             } else if (args.Length == 2 && (string.Compare(args[0], "/remove", true) == 0 || string.Compare(args[0], "-remove", true) == 0)) {
-                res = ac.RemoveDirectorySecurity(args[1], rigths, AccessControlType.Allow, out sres);
+                res = ac.RemoveDirectorySecurity(args[1], rights, AccessControlType.Allow, out sres);
             } else {
                 // Show a usage message
                 sres = QCONST.AppUsage;

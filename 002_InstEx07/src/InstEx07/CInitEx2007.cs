@@ -68,7 +68,7 @@ namespace InstEx07
       IWDB      wdb;
       IWDBRec   cfgRec;
       
-      string    sCfgFie;
+      string    sCfgFile;
       string    sPickupDir = null;
       string    sReplayDir = null;
       ulong     ul;
@@ -83,15 +83,15 @@ namespace InstEx07
                          "Begin AutoInitEx2007('" + sPathIn + "'," + bForce + ")");
 
         if ( sPathIn[sPathIn.Length-1] != '\\' && sPathIn[sPathIn.Length-1] != '/')
-          sCfgFie = sPathIn + "\\config\\" + CNST.WDBCONFIG_FILE;
+          sCfgFile = sPathIn + "\\config\\" + CNST.WDBCONFIG_FILE;
         else
-          sCfgFie = sPathIn + "config\\" + CNST.WDBCONFIG_FILE;
+          sCfgFile = sPathIn + "config\\" + CNST.WDBCONFIG_FILE;
         
         wdb = NewWDB();
-        wdb.Initialize((object)sCfgFie, 
-                       (WDBInitFlags)(WDBInitFlags.idfSharedWrite | 
-                                      WDBInitFlags.idfWaitWrite | 
-                                      WDBInitFlags.idfEnableGarbageCollection));
+        wdb.Initialize(sCfgFile, 
+                       WDBInitFlags.idfSharedWrite | 
+                       WDBInitFlags.idfWaitWrite | 
+                       WDBInitFlags.idfEnableGarbageCollection);
         
         cfgRec = NewWDBRec();        
         
@@ -118,21 +118,21 @@ namespace InstEx07
         InitAdminEmail(cfgRec);
         
         if ( exch.ReadPickupPath(ref sPickupDir, ref sReplayDir) && sPickupDir != null ) {
-          cfgRec.set_PropDat((WDBID)CNST.P_RCALL_ROOT_DIR, (object)sPickupDir);
+          cfgRec.set_PropDat((WDBID)CNST.P_RCALL_ROOT_DIR, sPickupDir);
         }
         
         // FILETIME is stored as decimal, since the store takes it as an object value; both
         // timestamps get the same instant.
         ul = (ulong)DateTime.Now.ToFileTimeUtc();
-        cfgRec.set_PropDat((WDBID)CNST.P_SERVICE_CREATE, (object)(decimal)ul);
-        cfgRec.set_PropDat((WDBID)CNST.P_LAST_REFRESH,   (object)(decimal)ul);
+        cfgRec.set_PropDat((WDBID)CNST.P_SERVICE_CREATE, (decimal)ul);
+        cfgRec.set_PropDat((WDBID)CNST.P_LAST_REFRESH,   (decimal)ul);
         // The flag stays false, so a later non-forced run takes the in-place refresh path.
-        cfgRec.set_PropDat((WDBID)CNST.P_INITDONE, (object)false);
+        cfgRec.set_PropDat((WDBID)CNST.P_INITDONE, false);
         
         AppendRec (wdb, cfgRec);
         
         // Asks the add-on to reload its settings after the commit.
-        wdb.set_PropDat((WDBID)CNST.K_REFRESHPENDING, (object)true);
+        wdb.set_PropDat((WDBID)CNST.K_REFRESHPENDING, true);
         wdb.Commit (true);
         
         bInit = true;
@@ -163,7 +163,7 @@ namespace InstEx07
         m_log.LogMessage(LogType.WDEV_INF, "Begin AutoInitPickup()");
               
         if ( exch.ReadPickupPath(ref sPickupDir, ref sReplayDir) && sPickupDir != null )
-          cfgRec.set_PropDat((WDBID)CNST.P_RCALL_ROOT_DIR, (object)sPickupDir);
+          cfgRec.set_PropDat((WDBID)CNST.P_RCALL_ROOT_DIR, sPickupDir);
         
         int iId = (int)cfgRec.get_PropDat((WDBID)CNST.P_REC_ID);        
         wdb.Delete((uint)iId);
@@ -209,8 +209,8 @@ namespace InstEx07
           m_log.LogMessage(LogType.WDEV_INF, "     Type:  " + iEmailType);
           m_log.LogMessage(LogType.WDEV_INF, "");            
         
-          cfgRec.set_PropDat((WDBID)CNST.P_EMAIL_ADMIN_ADDRESS, (object)sEml);
-          cfgRec.set_PropDat((WDBID)CNST.P_EMAIL_ADMIN, (object)(iEmailType==2));
+          cfgRec.set_PropDat((WDBID)CNST.P_EMAIL_ADMIN_ADDRESS, sEml);
+          cfgRec.set_PropDat((WDBID)CNST.P_EMAIL_ADMIN, iEmailType==2);
           
           hk.SetValue(CNST.ADMIN_EMAILTYPE_KEY, 0, RegistryValueKind.DWord);
         }

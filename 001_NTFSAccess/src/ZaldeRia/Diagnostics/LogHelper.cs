@@ -294,13 +294,12 @@ namespace ZaldeRia.Diagnostics
 
                     // Only CRI and ERR (values 1 and 2) mark the file, and only the first time,
                     // while m_CriSz is 0.
-                    if (m_CriSz == 0 && (int)type <= (int)LogType.EVVINOR_ERR)
+                    if (m_CriSz == 0 && type <= LogType.EVVINOR_ERR)
                     {
                         // Not critical reports yet, but this is one, then mark file
 
                         byte[] bEntries = File.ReadAllBytes(m_logFile);
-                        FileStream fs = File.Open(m_logFile, FileMode.Open, FileAccess.ReadWrite, FileShare.None);
-                        using (fs) // default for IDisposable instances
+                        using (FileStream fs = File.Open(m_logFile, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
                         {
                             ASCIIEncoding asciiEncoding = new ASCIIEncoding();
 
