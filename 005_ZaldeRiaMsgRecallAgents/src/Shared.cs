@@ -611,7 +611,7 @@ namespace ZaldeRia.MsgRecall.Agents
 		public static SQLCePool m_dbPool = new SQLCePool(ModuleFileName(), true, "");
 		public static TicketAccess m_TicketAccess = new TicketAccess();
 		public static Object m_lockUnique = new Object();
-		public static DateTime m_tmPurge = DateTime.UtcNow.AddMinutes(60);
+		public static DateTime m_tmPurge = DateTime.UtcNow.AddMinutes(MRECALL_PURGE_CYCLE);
 		public static ConfigWdb m_Cfg = new ConfigWdb(ModuleFileName(), true);
 
 		public static void DumpMailInfo(MailItem mail)
