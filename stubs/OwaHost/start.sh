@@ -16,7 +16,7 @@ if [ "$1" = "stop" ]; then
 fi
 
 mkdir -p "$site/bin" "$state/Pickup" "$run"
-cp "$top"/003_part/src/owaRecall.aspx "$top"/003_part/src/*.png "$top"/003_part/src/*.gif "$site/"
+cp "$top"/src/OwaRecallPage/owaRecall.aspx "$top"/src/OwaRecallPage/*.png "$top"/src/OwaRecallPage/*.gif "$site/"
 for dll in OwaRecall OwaRecallHlp RCallTypes rcallwdbnet ZaldeRia.EWS.EX07.SP1 OwaHost; do cp "$top/bin/$dll.dll" "$site/bin/"; done
 [ -f "$site/mailbox.xml" ] || cp "$top/stubs/OwaHost/mailbox.xml" "$site/"
 sed -e "s|@SITE@|$site|g" -e "s|@PICKUP@|$state/Pickup|g" "$top/stubs/OwaHost/web.config" > "$site/web.config"
